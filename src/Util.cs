@@ -107,8 +107,8 @@ namespace PriviZo.Functions.WebBackup
         }
 
         /// <summary>
-        /// Returns defaultValue for null, DBNull or a failed conversion. defaultValue must already
-        /// be a T, because the cast back to T throws otherwise.
+        /// Returns defaultValue for null, DBNull or a failed conversion. A defaultValue of another
+        /// type, such as 0 for a long, is converted to T.
         /// </summary>
         public static T GetValue<T>(object DBData, object defaultValue)
         {
@@ -116,14 +116,19 @@ namespace PriviZo.Functions.WebBackup
             {
                 if (DBData == null || DBData is System.DBNull)
                 {
-                    return (T)defaultValue;
+                    return ToDefault<T>(defaultValue);
                 }
                 return (T)Convert.ChangeType(DBData, typeof(T));
             }
             catch
             {
-                return (T)defaultValue;
+                return ToDefault<T>(defaultValue);
             }
+        }
+
+        private static T ToDefault<T>(object defaultValue)
+        {
+            return defaultValue is T ? (T)defaultValue : (T)Convert.ChangeType(defaultValue, typeof(T));
         }
         #endregion
 

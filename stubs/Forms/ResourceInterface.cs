@@ -43,7 +43,7 @@ namespace PriviZo.Windows.Forms
         private Language language;
 
         public FileResource()
-            : this(Path.Combine(Path.GetDirectoryName(typeof(FileResource).Assembly.Location), "strings.txt"))
+            : this(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "strings.txt"))
         {
         }
 
