@@ -17,6 +17,7 @@ namespace PriviZo.Windows.Controls
 
         public ndProgressBar()
         {
+            SetStyle(ControlStyles.SupportsTransparentBackColor | ControlStyles.ResizeRedraw, true);
             DoubleBuffered = true;
         }
 
@@ -90,6 +91,7 @@ namespace PriviZo.Windows.Controls
 
         public ndPictureItem()
         {
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             DoubleBuffered = true;
         }
 
