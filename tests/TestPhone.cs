@@ -4,6 +4,9 @@ using System.IO;
 using PriviZo.Mobile.iPhone;
 using PriviZo.Windows.Forms;
 
+// The tests drive WinForms forms, which belong to one thread at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PriviZo.Functions.WebBackup.Tests
 {
     /// <summary>

@@ -1,0 +1,105 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Windows.Forms;
+using PriviZo.Mobile.iPhone;
+using Xunit;
+
+namespace PriviZo.Functions.WebBackup.Tests
+{
+    public class SelectFormTests : IDisposable
+    {
+        private const string Recordings = "/private/var/mobile/Media/Recordings";
+        private readonly TestPhone phones = new TestPhone();
+
+        public void Dispose()
+        {
+            phones.Dispose();
+        }
+
+        private static void AddPath(SelectForm form, string path)
+        {
+            FormDriver.WhenShown("iPhoneBrowser", browser =>
+            {
+                ((iPhoneBrowser)browser).txt_Path.Text = path;
+                FormDriver.Click(browser, "btn_Ok_Click");
+            });
+            FormDriver.Click(form, "btnAddPath_Click");
+        }
+
+        [Fact]
+        public void BackUpEverythingThenRestoreItThroughTheWizard()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            Directory.Delete(target.ToLocal(Recordings), true);
+            Directory.Delete(target.ToLocal("/private/var/mobile/Media/Books"), true);
+            string zip = Path.Combine(phones.Work, "backup.zip");
+
+            using (SelectForm form = new SelectForm(source, TestPhone.Resource))
+            {
+                form.Show();
+                AddPath(form, Recordings + "/2024");
+                AddPath(form, Recordings + "/memo.txt");
+                Assert.True(form.Backup(zip));
+            }
+
+            string unzipped = phones.Folder("unzipped");
+            ZipHelper.unzip(zip, unzipped);
+            foreach (string file in new[] { "ItemSMS/sms.dat", "ItemCallHistory/callhistory.dat", "ItemNote/note.dat",
+                "ItemCalendar/calendar.dat", "ItemBook/UserDefine/Sample.epub", "ItemContact/Contact/Anna Berg.vcf",
+                "Custom1/UserDefine/memo2.txt", "Custom2/UserDefine/memo.txt", "Custom2/PageFile.xml" })
+            {
+                Assert.True(File.Exists(Path.Combine(unzipped, file)), file);
+            }
+
+            FormDriver.WhenShown("iPhoneImportForm", wizard => FormDriver.Click(wizard, "btnNext_Click"));
+            using (FormDriver.MessageAnswerer messages = new FormDriver.MessageAnswerer())
+            using (SelectForm form = new SelectForm(target, TestPhone.Resource))
+            {
+                form.Show();
+                form.Restore(zip);
+                Assert.Contains(messages.Texts, m => m.Contains("The restore has finished."));
+            }
+
+            Assert.Equal("Second memo\n", File.ReadAllText(target.ToLocal(Recordings + "/2024/memo2.txt")));
+            Assert.True(File.Exists(target.ToLocal(Recordings + "/memo.txt")));
+            Assert.True(File.Exists(target.ToLocal("/private/var/mobile/Media/Books/Sample.epub")));
+            Assert.Equal(4, SyncJobTests.Query(target, target.CommonPath.Notes_DB, "select ztitle from znote").Rows.Count);
+        }
+
+        [Fact]
+        public void RestoreRefusesAFileThatIsNotAZip()
+        {
+            FolderPhone phone = phones.Make("phone");
+            string text = Path.Combine(phones.Work, "backup.zip");
+            File.WriteAllText(text, "no zip");
+            using (FormDriver.MessageAnswerer messages = new FormDriver.MessageAnswerer())
+            using (SelectForm form = new SelectForm(phone, TestPhone.Resource))
+            {
+                form.Show();
+                form.Restore(text);
+                Assert.Equal(new[] { "This file is not a backup file." }, messages.Texts);
+            }
+        }
+
+        [Fact]
+        public void BooksBackUpAndRestoreWithTheirModes()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            string books = "/private/var/mobile/Media/Books";
+            Directory.Delete(target.ToLocal(books), true);
+            string folder = phones.Folder("ItemBook");
+            string output = string.Empty;
+            source.ExecuteCmd("SetAttribute", "0\t" + books + "/Sample.epub\t640\n", ref output);
+
+            Assert.True(new BooksSync(source, TestPhone.Resource, folder).Export());
+            Assert.True(new BooksSync(target, TestPhone.Resource, folder).Import());
+
+            Assert.Equal("A sample book.\n", File.ReadAllText(target.ToLocal(books + "/Sample.epub")));
+            target.ExecuteCmd("GetAttribute", books + "/Sample.epub\n", ref output);
+            Assert.EndsWith("\t640\t0\n", output);
+        }
+    }
+}
