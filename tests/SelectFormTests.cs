@@ -1,5 +1,5 @@
 using System;
-using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using System.Windows.Forms;
 using PriviZo.Mobile.iPhone;
@@ -9,6 +9,7 @@ namespace PriviZo.Functions.WebBackup.Tests
 {
     public class SelectFormTests : IDisposable
     {
+        private const string AddressBook = "/private/var/mobile/Library/AddressBook/AddressBook.sqlitedb";
         private const string Recordings = "/private/var/mobile/Media/Recordings";
         private readonly TestPhone phones = new TestPhone();
 
@@ -53,7 +54,13 @@ namespace PriviZo.Functions.WebBackup.Tests
                 Assert.True(File.Exists(Path.Combine(unzipped, file)), file);
             }
 
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + target.ToLocal(AddressBook) + ";Version=3"))
+            {
+                conn.Open();
+                new SQLiteCommand("delete from ABPerson; delete from ABMultiValue;", conn).ExecuteNonQuery();
+            }
             FormDriver.WhenShown("iPhoneImportForm", wizard => FormDriver.Click(wizard, "btnNext_Click"));
+            FormDriver.WhenShown("MergeForm", carl => FormDriver.Click(carl, "nd_btn_Add_Click"));
             using (FormDriver.MessageAnswerer messages = new FormDriver.MessageAnswerer())
             using (SelectForm form = new SelectForm(target, TestPhone.Resource))
             {
@@ -66,6 +73,8 @@ namespace PriviZo.Functions.WebBackup.Tests
             Assert.True(File.Exists(target.ToLocal(Recordings + "/memo.txt")));
             Assert.True(File.Exists(target.ToLocal("/private/var/mobile/Media/Books/Sample.epub")));
             Assert.Equal(4, SyncJobTests.Query(target, target.CommonPath.Notes_DB, "select ztitle from znote").Rows.Count);
+            Assert.Equal(3, SyncJobTests.Query(target, "/private/var/mobile/Library/SMS/sms.db", "select text from message").Rows.Count);
+            Assert.Equal(3, SyncJobTests.Query(target, AddressBook, "select First from ABPerson").Rows.Count);
         }
 
         [Fact]

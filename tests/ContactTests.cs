@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PriviZo.Mobile.iPhone;
+using PriviZo.PDI.rfc2426;
+using Xunit;
+
+namespace PriviZo.Functions.WebBackup.Tests
+{
+    public class ContactTests : IDisposable
+    {
+        private const string AddressBook = "/private/var/mobile/Library/AddressBook/AddressBook.sqlitedb";
+        private const string Images = "/private/var/mobile/Library/AddressBook/AddressBookImages.sqlitedb";
+        private readonly TestPhone phones = new TestPhone();
+
+        public void Dispose()
+        {
+            phones.Dispose();
+        }
+
+        private string Export(FolderPhone phone)
+        {
+            string folder = phones.Folder("ItemContact");
+            new ContactSync(phone, TestPhone.Resource, folder).Export();
+            return folder;
+        }
+
+        private static void Execute(FolderPhone phone, string sql)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + phone.ToLocal(AddressBook) + ";Version=3"))
+            {
+                conn.Open();
+                new SQLiteCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
+        private static List<ContactPerson> Read(FolderPhone phone)
+        {
+            using (ContactDB db = new ContactDB(phone.ToLocal(AddressBook), phone.ToLocal(Images), phone))
+            {
+                return db.GetPersonDTOList(null);
+            }
+        }
+
+        private static T Field<T>(Form form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        [Fact]
+        public void ContactsBackUpAsVCards()
+        {
+            string folder = Export(phones.Make("source"));
+
+            string[] files = Directory.GetFiles(Path.Combine(folder, "Contact")).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+            Assert.Equal(new[] { "Anna Berg.vcf", "Carl Dahl(1).vcf", "Carl Dahl.vcf" }, files);
+            vCardEx card = new vCardEx();
+            card.FromFile(Path.Combine(folder, "Contact", "Anna Berg.vcf"));
+            Assert.Equal("Acme;Sales", card.Organization);
+            Assert.Equal("Friends", card.Category);
+            Assert.Equal(PhoneNumberType_enum.Cellular, card.PhoneNumbers[0].NumberType);
+            Assert.Equal("anna@acme.example", card.EmailAddresses[0].Email);
+            Assert.Equal(UrlType_enum.Default, card.Urls[0].AddressType);
+            Assert.Equal("Springfield", card.Addresses[0].Locality);
+            Assert.Equal(new DateTime(1972, 1, 2, 8, 0, 0), card.BirthDate);
+        }
+
+        [Fact]
+        public void ContactsRestoreIntoAnEmptyAddressBook()
+        {
+            string folder = Export(phones.Make("source"));
+            FolderPhone target = phones.Make("target");
+            Execute(target, "delete from ABPerson; delete from ABMultiValue; delete from ABMultiValueEntry; delete from ABGroupMembers; delete from ABGroup;");
+
+            // The second Carl Dahl clashes with the first one once that is in.
+            FormDriver.WhenShown("MergeForm", carl => FormDriver.Click(carl, "nd_btn_Add_Click"));
+
+            new ContactSync(target, TestPhone.Resource, folder).Import();
+
+            List<ContactPerson> people = Read(target);
+            Assert.Equal(3, people.Count);
+            ContactPerson anna = people.Single(p => p.FirstName == "Anna");
+            Assert.Equal("Acme", anna.Organization);
+            Assert.Equal("Sales", anna.Department);
+            Assert.Equal("Friends", anna.GroupName);
+            Assert.Equal("Springfield", anna.PropertyList.Select(p => p.Value).OfType<AddressDTO>().Single().City);
+            Assert.Contains(anna.PropertyList, p => p.Property == PropertyTypes.Phone && (string)p.Value == "+1 555 0100" && p.LabelKey == "_$!<Mobile>!$_");
+        }
+
+        [Fact]
+        public void MergeDialogMovesAFieldThenCoversAndSkipsTheRest()
+        {
+            FolderPhone phone = phones.Make("phone");
+            string folder = Export(phone);
+            Execute(phone, "update ABMultiValue set value = '+1 555 9999' where record_id = 1 and property = 3");
+            List<string> titles = new List<string>();
+
+            FormDriver.WhenShown("MergeForm", anna =>
+            {
+                titles.Add(Field<Label>(anna, "lbl_Source_Name").Text);
+                ListView source = Field<ListView>(anna, "lv_Source_Contact");
+                source.Items.Cast<ListViewItem>().Single(i => i.Group.Name == "PhoneNumber").Selected = true;
+                FormDriver.Click(anna, "nd_btn_Move_Click");
+                FormDriver.WhenShown("MergeForm", carl =>
+                {
+                    titles.Add(Field<Label>(carl, "lbl_Source_Name").Text);
+                    Field<CheckBox>(carl, "cbDoNotBother").Checked = true;
+                    FormDriver.Click(carl, "nd_btn_Skip_Click");
+                });
+                FormDriver.Click(anna, "nd_btn_Cover_Click");
+            });
+            new ContactSync(phone, TestPhone.Resource, folder).Import();
+
+            Assert.Equal(new[] { "Anna Berg", "Carl Dahl" }, titles);
+            List<ContactPerson> people = Read(phone);
+            Assert.Equal(3, people.Count);
+            string[] numbers = people.Single(p => p.FirstName == "Anna").PropertyList
+                .Where(p => p.Property == PropertyTypes.Phone).Select(p => (string)p.Value).OrderBy(n => n).ToArray();
+            Assert.Equal(new[] { "+1 555 0100", "+1 555 9999" }, numbers);
+        }
+
+        [Fact]
+        public void ImageDBReadsUpdatesAndDeletesAPhoto()
+        {
+            FolderPhone phone = phones.Make("phone");
+            using (ImageDB db = new ImageDB(phone.ToLocal(Images), phone))
+            {
+                Photo photo = new Photo { Format = PhotoFormats.Original, InnerWidth = 20, Data = new Bitmap(20, 30) };
+                Assert.True(db.UpdatePhoto(1, photo));
+                Assert.Equal(30, db.GetPhoto(1, PhotoFormats.Source).Data.Height);
+
+                Assert.True(db.DeletePhoto(1));
+                Assert.Null(db.GetPhoto(1, PhotoFormats.Source));
+            }
+        }
+    }
+}
