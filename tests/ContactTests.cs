@@ -138,5 +138,59 @@ namespace PriviZo.Functions.WebBackup.Tests
                 Assert.Null(db.GetPhoto(1, PhotoFormats.Source));
             }
         }
+
+        private List<ContactPerson> RestoreIntoEmptyPhone(string folder)
+        {
+            FolderPhone target = phones.Make("target");
+            Execute(target, "delete from ABPerson; delete from ABMultiValue; delete from ABMultiValueEntry; delete from ABGroupMembers;");
+            new ContactSync(target, TestPhone.Resource, folder).Import();
+            return Read(target);
+        }
+
+        [Fact]
+        public void LabelsMapToCardTypesAndBack()
+        {
+            FolderPhone source = phones.Make("source");
+            Execute(source, @"insert into ABMultiValueLabel values('_$!<Assistant>!$_');
+                insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 3, 1, 5, '+1 555 0101');
+                insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 4, 1, 3, 'second@acme.example');
+                insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 4, 2, 2, 'home@anna.example');
+                delete from ABPerson where ROWID > 1;");
+            string folder = Export(source);
+
+            ContactPerson anna = RestoreIntoEmptyPhone(folder).Single();
+
+            Func<PropertyTypes, string, string> label = (type, value) => anna.PropertyList.Single(p => p.Property == type && p.ToString() == value).LabelKey;
+            Assert.Equal("_$!<Mobile>!$_", label(PropertyTypes.Phone, "+1 555 0100"));
+            Assert.Equal("_$!<Assistant>!$_", label(PropertyTypes.Phone, "+1 555 0101"));
+            Assert.Equal("_$!<Work>!$_", label(PropertyTypes.EMail, "anna@acme.example"));
+            Assert.Equal("WORK", label(PropertyTypes.EMail, "second@acme.example"));
+            Assert.Equal("_$!<Home>!$_", label(PropertyTypes.EMail, "home@anna.example"));
+            Assert.Equal("_$!<HomePage>!$_", label(PropertyTypes.Url, "http://acme.example"));
+            Assert.Equal("Work", AddressBookDB.GetInstance(source).LabelToTextMapping("_$!<Work>!$_"));
+        }
+
+        [Fact]
+        public void CardsAreReadWithTheirJoinedAndSplitFieldsAndBadOnesSkipped()
+        {
+            string folder = phones.Folder("ItemContact");
+            Directory.CreateDirectory(Path.Combine(folder, "Contact"));
+            File.WriteAllText(Path.Combine(folder, "Contact", "Broken.vcf"), "this is no card");
+            File.WriteAllText(Path.Combine(folder, "Contact", "Eve.vcf"), string.Join("\r\n", new[] {
+                "BEGIN:VCARD", "VERSION:3.0", "N:Stone;Eve;;;", "NICKNAME:Evie", "NICKNAME:E", "ORG:;Research",
+                "NOTE:First", "NOTE:Second", "TEL;TYPE=WORK,FAX:+1 555 0400", "EMAIL;TYPE=INTERNET:eve@stone.example",
+                "X-IM;X-SERVICE=\"Jabber\":eve@chat.example", "END:VCARD" }));
+
+            ContactPerson eve = RestoreIntoEmptyPhone(folder).Single();
+
+            Assert.Equal("Evie,E", eve.NickName);
+            Assert.Equal("Research", eve.Organization);
+            Assert.Equal("", eve.Department);
+            Assert.Equal("First\r\n\r\nSecond", eve.Note);
+            Assert.Equal("_$!<WorkFAX>!$_", eve.PropertyList.Single(p => p.Property == PropertyTypes.Phone).LabelKey);
+            Assert.Equal("_$!<Other>!$_", eve.PropertyList.Single(p => p.Property == PropertyTypes.EMail).LabelKey);
+            IMDTO im = (IMDTO)eve.PropertyList.Single(p => p.Property == PropertyTypes.IM).Value;
+            Assert.Equal("Jabber: eve@chat.example", im.ToString());
+        }
     }
 }

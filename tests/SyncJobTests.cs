@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using PriviZo.Mobile.iPhone;
 using Xunit;
 
@@ -127,6 +128,138 @@ namespace PriviZo.Functions.WebBackup.Tests
             string output = string.Empty;
             target.ExecuteCmd("GetAttribute", recordings + "/memo.txt\n", ref output);
             Assert.EndsWith("\t600\t0\n", output);
+        }
+    
+        internal static void Execute(FolderPhone phone, string phonePath, string sql)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + phone.ToLocal(phonePath) + ";Version=3"))
+            {
+                conn.Open();
+                new SQLiteCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void NotesBelowVersion400SkipNotesWhoseTextIsThere()
+        {
+            FolderPhone source = phones.Make("source", 300);
+            FolderPhone target = phones.Make("target", 300);
+            Execute(source, source.CommonPath.Notes_DB, "insert into Note(creation_date, title, summary, modification_date) values(700050000, 'New', 'Fresh', 700050000); insert into note_bodies values(2, 'Fresh text')");
+            string folder = phones.Folder("ItemNote");
+
+            new NoteSync(source, TestPhone.Resource, folder).Export();
+            new NoteSync(target, TestPhone.Resource, folder).Import();
+
+            DataTable notes = Query(target, target.CommonPath.Notes_DB, "select title, data, creation_date from Note join note_bodies on Note.ROWID = note_id order by Note.ROWID");
+            Assert.Equal(new[] { "Old note", "New" }, notes.Rows.Cast<DataRow>().Select(r => (string)r["title"]).ToArray());
+            Assert.Equal(700050000L, notes.Rows[1]["creation_date"]);
+        }
+
+        [Fact]
+        public void NotesTakeKeysAfterTheCountersAndAdvanceThem()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            Execute(target, target.CommonPath.Notes_DB, "update Z_PRIMARYKEY set Z_MAX = 10 where Z_ENT = 3; update Z_PRIMARYKEY set Z_MAX = 12 where Z_ENT = 4");
+            string folder = phones.Folder("ItemNote");
+
+            new NoteSync(source, TestPhone.Resource, folder).Export();
+            new NoteSync(target, TestPhone.Resource, folder).Import();
+
+            DataTable added = Query(target, target.CommonPath.Notes_DB, "select z_pk, zbody from znote where z_pk > 2 order by z_pk");
+            Assert.Equal(new[] { 11L, 12L }, added.Rows.Cast<DataRow>().Select(r => (long)r["z_pk"]).ToArray());
+            Assert.Equal(new[] { 13L, 14L }, added.Rows.Cast<DataRow>().Select(r => (long)r["zbody"]).ToArray());
+            Assert.Equal(new[] { 12L, 14L }, Query(target, target.CommonPath.Notes_DB, "select z_max from z_primarykey order by z_ent").Rows.Cast<DataRow>().Select(r => (long)r[0]).ToArray());
+        }
+
+        [Fact]
+        public void CallHistorySkipsACallOnlyWhenEveryFieldMatches()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            Execute(target, target.CommonPath.CallHistory_DB, "update call set duration = 66 where address = '+15550100'");
+            string folder = phones.Folder("ItemCallHistory");
+
+            new CallHistorySync(source, TestPhone.Resource, folder).Export();
+            new CallHistorySync(target, TestPhone.Resource, folder).Import();
+
+            DataTable calls = Query(target, target.CommonPath.CallHistory_DB, "select duration, flags from call where address = '+15550100' order by duration");
+            Assert.Equal(2, calls.Rows.Count);
+            Assert.Equal(65L, calls.Rows[0]["duration"]);
+            Assert.Equal(5L, calls.Rows[0]["flags"]);
+            Assert.Equal(4, Query(target, target.CommonPath.CallHistory_DB, "select * from call").Rows.Count);
+        }
+
+        [Fact]
+        public void MessageFlagsComeBackAndOlderUnreadOnesTakeTheNewestState()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            string smsDb = "/private/var/mobile/Library/SMS/sms.db";
+            Execute(source, smsDb, "insert into message(address, date, text, flags, group_id, association_id) values('+15550200', 1699990000, 'Earlier', 0, 2, 0)");
+            Execute(target, smsDb, "delete from message; delete from msg_group; delete from group_member;");
+            string folder = phones.Folder("ItemSMS");
+
+            new SMSSync(source, TestPhone.Resource, folder).Export();
+            new SMSSync(target, TestPhone.Resource, folder).Import();
+
+            DataTable messages = Query(target, smsDb, "select text, flags from message order by date");
+            Assert.Equal(new[] { "Earlier", "Hello Anna", "Hi back", "Lunch today?" }, messages.Rows.Cast<DataRow>().Select(r => (string)r["text"]).ToArray());
+            Assert.Equal(new[] { 2L, 3L, 2L, 2L }, messages.Rows.Cast<DataRow>().Select(r => (long)r["flags"]).ToArray());
+        }
+
+        [Fact]
+        public void CalendarRepeatRulesAndDatabaseCalls()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            string calendarDb = "/private/var/mobile/Library/Calendar/Calendar.sqlitedb";
+            Execute(source, calendarDb, "insert into Recurrence(frequency, interval, week_start, count, end_date, by_month_months, event_id) values(2, 3, 0, 0, 0, 0, 2)");
+            Execute(target, calendarDb, "delete from Event; delete from Calendar; delete from OccurrenceCache; delete from Recurrence; delete from Alarm;");
+            string folder = phones.Folder("ItemCalendar");
+
+            new CalendarSync(source, TestPhone.Resource, folder).Export();
+            new CalendarSync(target, TestPhone.Resource, folder).Import();
+
+            DataTable rules = Query(target, calendarDb, "select summary, frequency, interval from Recurrence join Event on Event.ROWID = event_id order by summary");
+            Assert.Equal("Holiday", rules.Rows[0]["summary"]);
+            Assert.Equal(2L, rules.Rows[0]["interval"]);
+            Assert.Equal("Team call", rules.Rows[1]["summary"]);
+            Assert.Equal(1L, rules.Rows[1]["interval"]);
+
+            using (CalendarDB db = new CalendarDB(target.ToLocal(calendarDb), 400))
+            {
+                CalendarEntity found = db.ExportCalendarList(DateTime.MinValue, DateTime.MaxValue, "Dentist", null).Single();
+                Assert.Equal("Dentist", found.EventList.Single().Name);
+                Assert.Equal(-900, found.EventList.Single().AlertBefore);
+
+                CalendarEventEntity added = new CalendarEventEntity { Name = "Added", Start = new DateTime(2024, 5, 1, 10, 0, 0), End = new DateTime(2024, 5, 1, 11, 0, 0), CalendarID = found.ID, TimeZone = "UTC" };
+                Assert.True(db.AddCalendarEvent(added));
+                Assert.Equal(4, db.ExportCalendarEventList(null).Count);
+            }
+        }
+
+        [Fact]
+        public void CustomItemsSetAttributesInBatchesOfAThousand()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            string many = "/private/var/mobile/Media/Many";
+            Directory.CreateDirectory(source.ToLocal(many));
+            for (int i = 0; i < 1001; i++)
+            {
+                File.WriteAllText(source.ToLocal(many + "/f" + i.ToString("0000")), "x");
+            }
+            string output = string.Empty;
+            source.ExecuteCmd("SetAttribute", "0\t" + many + "/f1000\t604\n", ref output);
+            string folder = phones.Folder("Custom1");
+
+            new CustomSync(source, TestPhone.Resource, folder, many, true).Export();
+            new CustomSync(target, TestPhone.Resource, folder).Import();
+
+            Assert.Equal(1001, Directory.GetFiles(target.ToLocal(many)).Length);
+            target.ExecuteCmd("GetAttribute", many + "/f1000\n" + many + "/f0999\n", ref output);
+            Assert.Equal(many + "/f1000\tf\t604\t0\n" + many + "/f0999\tf\t644\t0\n", output);
         }
     }
 }
