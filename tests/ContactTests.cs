@@ -106,6 +106,9 @@ namespace PriviZo.Functions.WebBackup.Tests
                 ListView source = Field<ListView>(anna, "lv_Source_Contact");
                 source.Items.Cast<ListViewItem>().Single(i => i.Group.Name == "PhoneNumber").Selected = true;
                 FormDriver.Click(anna, "nd_btn_Move_Click");
+                ListView target = Field<ListView>(anna, "lv_Target_Contact");
+                target.Items.Cast<ListViewItem>().Single(i => i.Group.Name == "HomePage").Selected = true;
+                FormDriver.Click(anna, "nd_btn_Delete_Click");
                 FormDriver.WhenShown("MergeForm", carl =>
                 {
                     titles.Add(Field<Label>(carl, "lbl_Source_Name").Text);
@@ -122,6 +125,7 @@ namespace PriviZo.Functions.WebBackup.Tests
             string[] numbers = people.Single(p => p.FirstName == "Anna").PropertyList
                 .Where(p => p.Property == PropertyTypes.Phone).Select(p => (string)p.Value).OrderBy(n => n).ToArray();
             Assert.Equal(new[] { "+1 555 0100", "+1 555 9999" }, numbers);
+            Assert.DoesNotContain(people.Single(p => p.FirstName == "Anna").PropertyList, p => p.Property == PropertyTypes.Url);
         }
 
         [Fact]
@@ -155,7 +159,13 @@ namespace PriviZo.Functions.WebBackup.Tests
                 insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 3, 1, 5, '+1 555 0101');
                 insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 4, 1, 3, 'second@acme.example');
                 insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 4, 2, 2, 'home@anna.example');
+                insert into ABMultiValueLabel values('_$!<Anniversary>!$_');
+                insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 12, 0, 6, '700000000');
                 delete from ABPerson where ROWID > 1;");
+            using (ImageDB images = new ImageDB(source.ToLocal(Images), source))
+            {
+                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
+            }
             string folder = Export(source);
 
             ContactPerson anna = RestoreIntoEmptyPhone(folder).Single();
@@ -167,6 +177,8 @@ namespace PriviZo.Functions.WebBackup.Tests
             Assert.Equal("WORK", label(PropertyTypes.EMail, "second@acme.example"));
             Assert.Equal("_$!<Home>!$_", label(PropertyTypes.EMail, "home@anna.example"));
             Assert.Equal("_$!<HomePage>!$_", label(PropertyTypes.Url, "http://acme.example"));
+            Assert.Equal("_$!<Anniversary>!$_", label(PropertyTypes.Birthday, "2023-03-09"));
+            Assert.Equal(16, anna.Photo.Data.Height);
             Assert.Equal("Work", AddressBookDB.GetInstance(source).LabelToTextMapping("_$!<Work>!$_"));
         }
 
