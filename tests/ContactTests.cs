@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -32,11 +31,7 @@ namespace PriviZo.Functions.WebBackup.Tests
 
         private static void Execute(FolderPhone phone, string sql)
         {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + phone.ToLocal(AddressBook) + ";Version=3"))
-            {
-                conn.Open();
-                new SQLiteCommand(sql, conn).ExecuteNonQuery();
-            }
+            SyncJobTests.Execute(phone, AddressBook, sql);
         }
 
         private static List<ContactPerson> Read(FolderPhone phone)

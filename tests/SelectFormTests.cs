@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.IO;
 using System.Windows.Forms;
 using PriviZo.Mobile.iPhone;
@@ -54,11 +53,7 @@ namespace PriviZo.Functions.WebBackup.Tests
                 Assert.True(File.Exists(Path.Combine(unzipped, file)), file);
             }
 
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + target.ToLocal(AddressBook) + ";Version=3"))
-            {
-                conn.Open();
-                new SQLiteCommand("delete from ABPerson; delete from ABMultiValue;", conn).ExecuteNonQuery();
-            }
+            SyncJobTests.Execute(target, AddressBook, "delete from ABPerson; delete from ABMultiValue;");
             FormDriver.WhenShown("iPhoneImportForm", wizard => FormDriver.Click(wizard, "btnNext_Click"));
             FormDriver.WhenShown("MergeForm", carl => FormDriver.Click(carl, "nd_btn_Add_Click"));
             using (FormDriver.MessageAnswerer messages = new FormDriver.MessageAnswerer())

@@ -28,6 +28,15 @@ namespace PriviZo.Functions.WebBackup.Tests
             }
         }
 
+        internal static void Execute(FolderPhone phone, string phonePath, string sql)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + phone.ToLocal(phonePath) + ";Version=3"))
+            {
+                conn.Open();
+                new SQLiteCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
         [Fact]
         public void NotesBackUpAndRestore()
         {
@@ -52,11 +61,7 @@ namespace PriviZo.Functions.WebBackup.Tests
             FolderPhone target = phones.Make("target");
             string folder = phones.Folder("ItemSMS");
             string smsDb = "/private/var/mobile/Library/SMS/sms.db";
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + target.ToLocal(smsDb) + ";Version=3"))
-            {
-                conn.Open();
-                new SQLiteCommand("delete from message; delete from msg_group; delete from group_member;", conn).ExecuteNonQuery();
-            }
+            Execute(target, smsDb, "delete from message; delete from msg_group; delete from group_member;");
 
             Assert.True(new SMSSync(source, TestPhone.Resource, folder).Export());
             Assert.True(new SMSSync(target, TestPhone.Resource, folder).Import());
@@ -73,11 +78,7 @@ namespace PriviZo.Functions.WebBackup.Tests
             FolderPhone source = phones.Make("source");
             FolderPhone target = phones.Make("target");
             string folder = phones.Folder("ItemCallHistory");
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + target.ToLocal(target.CommonPath.CallHistory_DB) + ";Version=3"))
-            {
-                conn.Open();
-                new SQLiteCommand("delete from call where address = '+15550300'", conn).ExecuteNonQuery();
-            }
+            Execute(target, target.CommonPath.CallHistory_DB, "delete from call where address = '+15550300'");
 
             Assert.True(new CallHistorySync(source, TestPhone.Resource, folder).Export());
             Assert.True(new CallHistorySync(target, TestPhone.Resource, folder).Import());
@@ -94,11 +95,7 @@ namespace PriviZo.Functions.WebBackup.Tests
             FolderPhone target = phones.Make("target");
             string folder = phones.Folder("ItemCalendar");
             string calendarDb = "/private/var/mobile/Library/Calendar/Calendar.sqlitedb";
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + target.ToLocal(calendarDb) + ";Version=3"))
-            {
-                conn.Open();
-                new SQLiteCommand("delete from Event; delete from Calendar; delete from OccurrenceCache; delete from Recurrence; delete from Alarm;", conn).ExecuteNonQuery();
-            }
+            Execute(target, calendarDb, "delete from Event; delete from Calendar; delete from OccurrenceCache; delete from Recurrence; delete from Alarm;");
 
             // Both report false whatever happens; the result shows in the files.
             new CalendarSync(source, TestPhone.Resource, folder).Export();
@@ -128,15 +125,6 @@ namespace PriviZo.Functions.WebBackup.Tests
             string output = string.Empty;
             target.ExecuteCmd("GetAttribute", recordings + "/memo.txt\n", ref output);
             Assert.EndsWith("\t600\t0\n", output);
-        }
-    
-        internal static void Execute(FolderPhone phone, string phonePath, string sql)
-        {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + phone.ToLocal(phonePath) + ";Version=3"))
-            {
-                conn.Open();
-                new SQLiteCommand(sql, conn).ExecuteNonQuery();
-            }
         }
 
         [Fact]
