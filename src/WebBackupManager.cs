@@ -16,10 +16,11 @@ namespace PriviZo.Functions.WebBackup
             {
                 string[] folders = path.Replace("/", @"\").Split('\\');
                 // For "C:\a\b" this checks "C:", then "C:\a", then "C:\a\b".
+                // A full path such as "/a/b" has an empty first level, which is skipped.
                 for (int index = 1; index <= folders.Length; index++)
                 {
                     string createFolder = string.Join(@"\", folders, 0, index);
-                    if (!Directory.Exists(createFolder))
+                    if (createFolder.Length > 0 && !Directory.Exists(createFolder))
                     {
                         Directory.CreateDirectory(createFolder);
                     }
