@@ -364,6 +364,8 @@ namespace PriviZo.Functions.WebBackup
         private void SetTargetInfo(ListViewItem item)
         {
             int index;
+            // The clone's group belongs to no list, and the row would lose its list on leaving it.
+            item.Group = null;
             // An existing field is replaced in place so it keeps its row position.
             if (lv_Target_Contact.Items.ContainsKey(item.Name))
             {
@@ -436,6 +438,8 @@ namespace PriviZo.Functions.WebBackup
                 string groupText = item.Group.Header;
                 PropertyDTO tag = (PropertyDTO)item.Tag;
 
+                // The clone's group belongs to no list, and the row would lose its list on leaving it.
+                item.Group = null;
                 lv_Target_Contact.Items.Add(item);
                 lv_Target_Contact.Items[name].BackColor = Color.Wheat;
                 lv_Target_Contact.Items[name].Group = this.GetGroup(lv_Target_Contact, groupKey, groupText, index);

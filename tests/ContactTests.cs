@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using PriviZo.Mobile.iPhone;
 using PriviZo.PDI.rfc2426;
+using PriviZo.Windows.Controls;
 using Xunit;
 
 namespace PriviZo.Functions.WebBackup.Tests
@@ -90,18 +91,44 @@ namespace PriviZo.Functions.WebBackup.Tests
         [Fact]
         public void MergeDialogMovesAFieldThenCoversAndSkipsTheRest()
         {
+            // Mono draws a list's groups only with visual styles on, as the host turns them.
+            Application.EnableVisualStyles();
             FolderPhone phone = phones.Make("phone");
+            using (ImageDB images = new ImageDB(phone.ToLocal(Images), phone))
+            {
+                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
+            }
             string folder = Export(phone);
             Execute(phone, "update ABMultiValue set value = '+1 555 9999' where record_id = 1 and property = 3");
+            SyncJobTests.Execute(phone, Images, "delete from ABFullSizeImage; delete from ABThumbnailImage;");
             List<string> titles = new List<string>();
+            bool joined = false;
+            Exception error = null;
 
             FormDriver.WhenShown("MergeForm", anna =>
             {
                 titles.Add(Field<Label>(anna, "lbl_Source_Name").Text);
                 ListView source = Field<ListView>(anna, "lv_Source_Contact");
-                source.Items.Cast<ListViewItem>().Single(i => i.Group.Name == "PhoneNumber").Selected = true;
-                FormDriver.Click(anna, "nd_btn_Move_Click");
                 ListView target = Field<ListView>(anna, "lv_Target_Contact");
+                source.Items.Cast<ListViewItem>().Single(i => i.Group.Name == "PhoneNumber").Selected = true;
+                source.Items["Organization"].Selected = true;
+                Field<ndPictureItem>(anna, "pb_Source_Photo").Checked = true;
+                // Moved rows join the target list and it still paints them. An error is kept for
+                // the asserts, so the dialogs still close.
+                System.Threading.ThreadExceptionEventHandler onError = (o, a) => error = a.Exception;
+                Application.ThreadException += onError;
+                try
+                {
+                    FormDriver.Click(anna, "nd_btn_Move_Click");
+                    target.Refresh();
+                    Application.DoEvents();
+                }
+                catch (TargetInvocationException e)
+                {
+                    error = e.InnerException;
+                }
+                Application.ThreadException -= onError;
+                joined = target.Items.Cast<ListViewItem>().All(i => i.ListView == target);
                 target.Items.Cast<ListViewItem>().Single(i => i.Group.Name == "HomePage").Selected = true;
                 FormDriver.Click(anna, "nd_btn_Delete_Click");
                 FormDriver.WhenShown("MergeForm", carl =>
@@ -115,12 +142,15 @@ namespace PriviZo.Functions.WebBackup.Tests
             new ContactSync(phone, TestPhone.Resource, folder).Import();
 
             Assert.Equal(new[] { "Anna Berg", "Carl Dahl" }, titles);
+            Assert.Null(error);
+            Assert.True(joined);
             List<ContactPerson> people = Read(phone);
             Assert.Equal(3, people.Count);
             string[] numbers = people.Single(p => p.FirstName == "Anna").PropertyList
                 .Where(p => p.Property == PropertyTypes.Phone).Select(p => (string)p.Value).OrderBy(n => n).ToArray();
             Assert.Equal(new[] { "+1 555 0100", "+1 555 9999" }, numbers);
             Assert.DoesNotContain(people.Single(p => p.FirstName == "Anna").PropertyList, p => p.Property == PropertyTypes.Url);
+            Assert.Equal(16, people.Single(p => p.FirstName == "Anna").Photo.Data.Height);
         }
 
         [Fact]

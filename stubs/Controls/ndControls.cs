@@ -110,10 +110,13 @@ namespace PriviZo.Windows.Controls
             set { isChecked = value; Invalidate(); }
         }
 
+        /// <summary>
+        /// The picture shown, which is also the control's Image.
+        /// </summary>
         public Image PictureImage
         {
             get { return pictureImage; }
-            set { pictureImage = value; Invalidate(); }
+            set { pictureImage = value; Image = value; Invalidate(); }
         }
 
         protected override void OnClick(System.EventArgs e)
