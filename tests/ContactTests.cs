@@ -168,9 +168,9 @@ namespace PriviZo.Functions.WebBackup.Tests
             }
         }
 
-        private List<ContactPerson> RestoreIntoEmptyPhone(string folder)
+        private List<ContactPerson> RestoreIntoEmptyPhone(string folder, int version = 400)
         {
-            FolderPhone target = phones.Make("target");
+            FolderPhone target = phones.Make("target", version);
             Execute(target, "delete from ABPerson; delete from ABMultiValue; delete from ABMultiValueEntry; delete from ABGroupMembers;");
             new ContactSync(target, TestPhone.Resource, folder).Import();
             return Read(target);
@@ -205,6 +205,22 @@ namespace PriviZo.Functions.WebBackup.Tests
             Assert.Equal("_$!<Anniversary>!$_", label(PropertyTypes.Birthday, "2023-03-09"));
             Assert.Equal(16, anna.Photo.Data.Height);
             Assert.Equal("Work", AddressBookDB.GetInstance(source).LabelToTextMapping("_$!<Work>!$_"));
+        }
+
+        [Fact]
+        public void ContactPhotoBacksUpAndRestoresBelowVersion400()
+        {
+            FolderPhone source = phones.Make("source", 300);
+            Execute(source, "delete from ABPerson where ROWID > 1;");
+            using (ImageDB images = new ImageDB(source.ToLocal(Images), source))
+            {
+                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
+            }
+            string folder = Export(source);
+
+            ContactPerson anna = RestoreIntoEmptyPhone(folder, 300).Single();
+
+            Assert.Equal(16, anna.Photo.Data.Height);
         }
 
         [Fact]

@@ -228,6 +228,19 @@ namespace PriviZo.Functions.WebBackup.Tests
         }
 
         [Fact]
+        public void CalendarEventAddedBelowVersion200IsExportedAgain()
+        {
+            FolderPhone phone = phones.Make("phone", 150);
+
+            using (CalendarDB db = new CalendarDB(phone.ToLocal("/private/var/mobile/Library/Calendar/Calendar.sqlitedb"), 150))
+            {
+                CalendarEventEntity added = new CalendarEventEntity { Name = "Added", Start = new DateTime(2024, 5, 1, 10, 0, 0), End = new DateTime(2024, 5, 1, 11, 0, 0), CalendarID = 1, TimeZone = "UTC" };
+                Assert.True(db.AddCalendarEvent(added));
+                Assert.Contains(db.ExportCalendarEventList(null), e => e.Name == "Added");
+            }
+        }
+
+        [Fact]
         public void CustomItemsSetAttributesInBatchesOfAThousand()
         {
             FolderPhone source = phones.Make("source");

@@ -48,6 +48,14 @@ namespace PriviZo.Mobile.iPhone
         }
 
         /// <summary>
+        /// Below version 400 the photos are kept in one ABImage table, a row a format.
+        /// </summary>
+        private bool OneImageTable
+        {
+            get { return phone.VersionNumber < 400; }
+        }
+
+        /// <summary>
         /// Takes a fresh copy of the phone's address book.
         /// </summary>
         public bool Reload()
@@ -192,7 +200,8 @@ namespace PriviZo.Mobile.iPhone
                     person.PropertyList.Add(property);
                 }
             }
-            object photo = Scalar(imageConn, "select data from ABFullSizeImage where record_id = @p0", id);
+            object photo = Scalar(imageConn, OneImageTable ? "select data from ABImage where record_id = @p0 and format = 2"
+                : "select data from ABFullSizeImage where record_id = @p0", id);
             if (photo is byte[])
             {
                 person.Photo = new Photo { Format = PhotoFormats.Original, Data = new Bitmap(new MemoryStream((byte[])photo)) };
@@ -281,8 +290,16 @@ namespace PriviZo.Mobile.iPhone
                 using (MemoryStream stream = new MemoryStream())
                 {
                     photo.Data.Save(stream, ImageFormat.Png);
-                    Execute(imageConn, "insert into ABFullSizeImage(record_id, crop_x, crop_y, crop_width, data) values(@p0, 0, 0, @p1, @p2)", id, photo.Data.Width, stream.ToArray());
-                    Execute(imageConn, "insert into ABThumbnailImage(record_id, format, data) values(@p0, 0, @p1)", id, stream.ToArray());
+                    if (OneImageTable)
+                    {
+                        Execute(imageConn, @"insert into ABImage(record_id, format, crop_x, crop_y, crop_width, crop_height, data)
+                            values(@p0, 2, 0, 0, @p1, @p2, @p3), (@p0, 0, 0, 0, @p1, @p2, @p3)", id, photo.Data.Width, photo.Data.Height, stream.ToArray());
+                    }
+                    else
+                    {
+                        Execute(imageConn, "insert into ABFullSizeImage(record_id, crop_x, crop_y, crop_width, data) values(@p0, 0, 0, @p1, @p2)", id, photo.Data.Width, stream.ToArray());
+                        Execute(imageConn, "insert into ABThumbnailImage(record_id, format, data) values(@p0, 0, @p1)", id, stream.ToArray());
+                    }
                 }
             }
         }
@@ -303,7 +320,8 @@ namespace PriviZo.Mobile.iPhone
             Execute(conn, @"delete from ABMultiValueEntry where parent_id in (select UID from ABMultiValue where record_id = @p0);
                 delete from ABMultiValue where record_id = @p0; delete from ABGroupMembers where member_id = @p0;
                 delete from ABPerson where ROWID = @p0;", id);
-            Execute(imageConn, "delete from ABFullSizeImage where record_id = @p0; delete from ABThumbnailImage where record_id = @p0;", id);
+            Execute(imageConn, OneImageTable ? "delete from ABImage where record_id = @p0;"
+                : "delete from ABFullSizeImage where record_id = @p0; delete from ABThumbnailImage where record_id = @p0;", id);
         }
 
         /// <summary>
