@@ -43,6 +43,17 @@ namespace PriviZo.Functions.WebBackup.Tests
             }
         }
 
+        /// <summary>
+        /// Gives the phone's first contact a 12 by 16 photo.
+        /// </summary>
+        private static void AddPhoto(FolderPhone phone)
+        {
+            using (ImageDB images = new ImageDB(phone.ToLocal(Images), phone))
+            {
+                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
+            }
+        }
+
         private static T Field<T>(Form form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -94,10 +105,7 @@ namespace PriviZo.Functions.WebBackup.Tests
             // Mono draws a list's groups only with visual styles on, as the host turns them.
             Application.EnableVisualStyles();
             FolderPhone phone = phones.Make("phone");
-            using (ImageDB images = new ImageDB(phone.ToLocal(Images), phone))
-            {
-                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
-            }
+            AddPhoto(phone);
             string folder = Export(phone);
             Execute(phone, "update ABMultiValue set value = '+1 555 9999' where record_id = 1 and property = 3");
             SyncJobTests.Execute(phone, Images, "delete from ABFullSizeImage; delete from ABThumbnailImage;");
@@ -187,10 +195,7 @@ namespace PriviZo.Functions.WebBackup.Tests
                 insert into ABMultiValueLabel values('_$!<Anniversary>!$_');
                 insert into ABMultiValue(record_id, property, identifier, label, value) values(1, 12, 0, 6, '700000000');
                 delete from ABPerson where ROWID > 1;");
-            using (ImageDB images = new ImageDB(source.ToLocal(Images), source))
-            {
-                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
-            }
+            AddPhoto(source);
             string folder = Export(source);
 
             ContactPerson anna = RestoreIntoEmptyPhone(folder).Single();
@@ -212,10 +217,7 @@ namespace PriviZo.Functions.WebBackup.Tests
         {
             FolderPhone source = phones.Make("source", 300);
             Execute(source, "delete from ABPerson where ROWID > 1;");
-            using (ImageDB images = new ImageDB(source.ToLocal(Images), source))
-            {
-                images.UpdatePhoto(1, new Photo { Format = PhotoFormats.Original, InnerWidth = 12, Data = new Bitmap(12, 16) });
-            }
+            AddPhoto(source);
             string folder = Export(source);
 
             ContactPerson anna = RestoreIntoEmptyPhone(folder, 300).Single();
