@@ -957,7 +957,7 @@ namespace PriviZo.Functions.WebBackup
                     // A null start_date falls back to the current time. All-day events are
                     // converted on the 2001 base.
                     eEntity.Start = eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPcTime(Util.GetValue<long>(dr["start_date"], PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now)), DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPcTime(Util.GetValue<long>(dr["start_date"], PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now)));
-                    eEntity.End = eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPcTime(Util.GetValue<long>(dr["end_date"], DateTime.Parse(DateTimeFrom2001))) : PriviZo.SDK.Utility.Common.GetPcTime(Util.GetValue<long>(dr["end_date"], PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now)));
+                    eEntity.End = eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPcTime(Util.GetValue<long>(dr["end_date"], PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now)), DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPcTime(Util.GetValue<long>(dr["end_date"], PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now)));
 
                     eEntity.TimeZone = Util.GetValue<string>(dr["start_tz"], "_float");
                     eEntity.CalendarID = Util.GetValue<int>(dr["calendar_id"], -1);

@@ -103,9 +103,19 @@ namespace PriviZo.Functions.WebBackup.Tests
             new CalendarSync(target, TestPhone.Resource, folder).Import();
 
             Assert.Equal("Home", Query(target, calendarDb, "select title from Calendar").Rows[0][0]);
-            DataTable events = Query(target, calendarDb, "select summary from Event order by start_date");
+            string times = "select summary, start_date, end_date from Event order by start_date";
+            DataTable events = Query(target, calendarDb, times);
+            DataTable sourceEvents = Query(source, calendarDb, times);
             Assert.Equal(3, events.Rows.Count);
             Assert.Equal("Dentist", events.Rows[0][0]);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(sourceEvents.Rows[i].ItemArray, events.Rows[i].ItemArray);
+            }
+
+            // Restored into the phone it came from, every event is already there.
+            new CalendarSync(source, TestPhone.Resource, folder).Import();
+            Assert.Equal(3, Query(source, calendarDb, times).Rows.Count);
         }
 
         [Fact]
