@@ -110,10 +110,10 @@ namespace PriviZo.Functions.WebBackup
                                 string groupName = GetValue<string>(personRow["GroupName"], string.Empty);
                                 if (groupName.Length > 0)
                                 {
-                                    // This is a substring test. A name already contained in the
-                                    // comma list, even as part of a longer name, is not appended
-                                    // again.
-                                    if (person.GroupName.IndexOf(groupName) < 0)
+                                    // A name already in the comma list is not appended again;
+                                    // the list is compared name by name, so a name that is only
+                                    // part of a longer one is still added.
+                                    if (Array.IndexOf(person.GroupName.Split(','), groupName) < 0)
                                     {
                                         // Group names are kept as one comma-separated string.
                                         // AddPerson splits it on commas, so a group name
@@ -382,16 +382,15 @@ namespace PriviZo.Functions.WebBackup
                                     }
                                 }
                                 #region Image
-                                // The property is added inside this same try, after the three
-                                // photo reads. If any of those reads throws, the property is not
-                                // added. The photos are also fetched again for every row of the
-                                // person.
+                                // The property is added before the three photo reads, so a
+                                // contact without photos, or without an image database, keeps it.
+                                // The photos are also fetched again for every row of the person.
+                                person.PropertyList.Add(pro);
                                 try
                                 {
                                     person.Photo = imageDB.GetPhoto(person.ID, PhotoFormats.Source);
                                     person.Phote_Src = imageDB.GetPhoto(person.ID, PhotoFormats.Normal);
                                     person.Photo_Thumbnail = imageDB.GetPhoto(person.ID, PhotoFormats.Thumbnail);
-                                    person.PropertyList.Add(pro);
                                 }
                                 catch
                                 {
@@ -421,6 +420,8 @@ namespace PriviZo.Functions.WebBackup
         public bool ImportContacts(List<ContactPerson> contactList, int version,
             LoadContactProgressCallback callback)
         {
+            // False when any person could not be written; the others are still written.
+            bool result = true;
             if (contactList != null && contactList.Count > 0)
             {
                 if (callback != null)
@@ -444,11 +445,14 @@ namespace PriviZo.Functions.WebBackup
                                 return false;
                             }
                         }
-                        AddPerson(person, version);
+                        if (!AddPerson(person, version))
+                        {
+                            result = false;
+                        }
                     }
                 }
             }
-            return true;
+            return result;
         }
         /// <summary>
         /// create a person copy to phone

@@ -73,6 +73,9 @@ namespace PriviZo.Functions.WebBackup
 
                 SyncProgressEventArgs arg = new SyncProgressEventArgs(0, 0, "contact");
                 SyncCompletedEventArgs comArg = new SyncCompletedEventArgs("contact");
+                string contactDB = null;
+                string contactImageDB = null;
+                ContactDB contact_db = null;
                 try
                 {
                     arg.Text = ndResource.Language.GetString("WebBackup.Message.DownloadAddressBookDB");
@@ -81,8 +84,8 @@ namespace PriviZo.Functions.WebBackup
                     // GetTempFileName creates an empty file. If the phone lacks a database, the
                     // file stays empty and ContactDB is given an empty file rather than a missing
                     // one.
-                    string contactDB = Path.GetTempFileName();
-                    string contactImageDB = Path.GetTempFileName();
+                    contactDB = Path.GetTempFileName();
+                    contactImageDB = Path.GetTempFileName();
 
                     if (iphone.Exists(Contact_DB))
                         iphone.DownFromPhone(Contact_DB, contactDB, null, null);
@@ -91,7 +94,7 @@ namespace PriviZo.Functions.WebBackup
 
                     arg.Cancel = false;
 
-                    ContactDB contact_db = new ContactDB(contactDB, contactImageDB, iphone);
+                    contact_db = new ContactDB(contactDB, contactImageDB, iphone);
                     // Progress callback for reading the databases. Returning false tells the
                     // loader to stop. fn is always null here, so this delegate is the one that is
                     // always used.
@@ -107,7 +110,7 @@ namespace PriviZo.Functions.WebBackup
                             return true;
                     }));
                     // The downloaded copies are read only while the contact list is built.
-                    // Disposing here, before the temporary files are deleted further down,
+                    // Disposing here, before the temporary files are deleted at the end,
                     // releases the database on those files first.
                     contact_db.Dispose();
 
@@ -126,10 +129,9 @@ namespace PriviZo.Functions.WebBackup
                             arg.Step++;
                             arg.Text = string.Format(message, arg.Step, arg.Total);
                             if (_SyncProgress != null) _SyncProgress(this, arg);
-                            // Interrupt returns false at once. That skips the completed event and
-                            // leaves the downloaded temporary databases on disk. Cancel instead
-                            // keeps the loop running without writing files, so progress still
-                            // reaches the total.
+                            // Interrupt returns false at once. That skips the completed event.
+                            // Cancel instead keeps the loop running without writing files, so
+                            // progress still reaches the total.
                             if (arg.Interrupt) return false;
                             if (arg.Cancel == false)
                             {
@@ -351,17 +353,21 @@ namespace PriviZo.Functions.WebBackup
                     // leaves isCancel false, and the error is carried in LastErr.
                     comArg.IsCancel = arg.Cancel;
                     isCancel = comArg.IsCancel;
-
-                    // The temporary database copies are removed only on a normal finish. An
-                    // exception skips this step.
-                    if (File.Exists(contactDB))
-                        File.Delete(contactDB);
-                    if (File.Exists(contactImageDB))
-                        File.Delete(contactImageDB);
                 }
                 catch (Exception e)
                 {
                     comArg.LastErr = e;
+                }
+                finally
+                {
+                    // The database and its temporary copies are released however the export
+                    // ended, an interrupt or an exception included.
+                    if (contact_db != null)
+                        contact_db.Dispose();
+                    if (File.Exists(contactDB))
+                        File.Delete(contactDB);
+                    if (File.Exists(contactImageDB))
+                        File.Delete(contactImageDB);
                 }
 
                 if (_SyncCompleted != null)
@@ -673,22 +679,29 @@ namespace PriviZo.Functions.WebBackup
                             int success = 0;
                             int failure = 0;
                             // The handler is attached only for the duration of ImportContacts and
-                            // then detached with an equal delegate. Because AddressBookDB is
-                            // reached through GetInstance, leaving it attached would add one more
-                            // conflict dialog on each later import.
+                            // then detached with an equal delegate, even when the import throws.
+                            // Because AddressBookDB is reached through GetInstance, leaving it
+                            // attached would add one more conflict dialog on each later import.
                             AddressBookDB.GetInstance(iphone).DataConflict += new EventHandler<DataConflictEventArgs>(OnDataConflict);
-                            bool isImport = AddressBookDB.GetInstance(iphone).ImportContacts(ContactPersonList, out success, out failure, fn ?? ((PriviZo.Mobile.iPhone.LoadContactProgressCallback)delegate(int current, int total, string text)
-                                {
-                                    arg.Total = total;
-                                    arg.Step = current;
-                                    arg.Text = string.Format(ndResource.Language.GetString("iPhoneSyncGuide.Message.ImportContact"), arg.Step, arg.Total);
-                                    if (_SyncProgress != null) _SyncProgress(this, arg);
-                                    if (arg.Interrupt)
-                                        return false;
-                                    else
-                                        return true;
-                                }));
-                            AddressBookDB.GetInstance(iphone).DataConflict -= new EventHandler<DataConflictEventArgs>(OnDataConflict);
+                            bool isImport;
+                            try
+                            {
+                                isImport = AddressBookDB.GetInstance(iphone).ImportContacts(ContactPersonList, out success, out failure, fn ?? ((PriviZo.Mobile.iPhone.LoadContactProgressCallback)delegate(int current, int total, string text)
+                                    {
+                                        arg.Total = total;
+                                        arg.Step = current;
+                                        arg.Text = string.Format(ndResource.Language.GetString("iPhoneSyncGuide.Message.ImportContact"), arg.Step, arg.Total);
+                                        if (_SyncProgress != null) _SyncProgress(this, arg);
+                                        if (arg.Interrupt)
+                                            return false;
+                                        else
+                                            return true;
+                                    }));
+                            }
+                            finally
+                            {
+                                AddressBookDB.GetInstance(iphone).DataConflict -= new EventHandler<DataConflictEventArgs>(OnDataConflict);
+                            }
                             if (isImport == true)
                             {
                                 arg.Text = ndResource.Language.GetString("iPhoneSyncGuide.Message.UploadAddressBookDB");

@@ -342,23 +342,25 @@ namespace PriviZo.Functions.WebBackup
             bool cflag = false;
             if (!string.IsNullOrEmpty(iphoneVersion))
             {
-                // Matching uses only the first character, so "10.0" would select the 1.x schema.
-                // Strings starting with any digit other than 1 to 4 create nothing and return
-                // false.
-                if (iphoneVersion.StartsWith("1"))
+                // Matching uses the major version, the number before the first dot, so "10.0"
+                // selects the 4.x schema as every version from 4 on does. A string that starts
+                // with no number creates nothing and returns false.
+                int major;
+                int.TryParse(iphoneVersion.Split('.')[0], out major);
+                if (major == 1)
                 {
                     cflag = CreateImageDB_For_1X(conn);
                 }
-                else if (iphoneVersion.StartsWith("2"))
+                else if (major == 2)
                 {
                     cflag = CreateImageDB_For_2X(conn);
                 }
-                else if (iphoneVersion.StartsWith("3"))
+                else if (major == 3)
                 {
                     // 3.x reuses the 2.x script because both use the same single ABImage table.
                     cflag = CreateImageDB_For_3X(conn);
                 }
-                else if (iphoneVersion.StartsWith("4"))
+                else if (major >= 4)
                 {
                     cflag = CreateImageDB_For_4x(conn);
                 }
@@ -604,8 +606,9 @@ namespace PriviZo.Functions.WebBackup
                 stream.Write(actual, 0, actual.Length);
                 fieldOffset += bytesRead;
             }
-            // The stream is returned with its position at the end of the written data and is not
-            // disposed here. The Bitmap built from it keeps using it.
+            // The stream is returned at its start, where the Bitmap built from it reads, and is not
+            // disposed here. The Bitmap keeps using it.
+            stream.Position = 0;
             return stream;
         }
 
@@ -803,15 +806,14 @@ namespace PriviZo.Functions.WebBackup
                 conn = ImgConn;
             }
             m_state = PriviZo.Mobile.iPhone.DBStates.Locked;
+            SortedList<int, System.Drawing.Image> list = new SortedList<int, System.Drawing.Image>();
             try
             {
-                SortedList<int, System.Drawing.Image> list = new SortedList<int, System.Drawing.Image>();
                 // The temp table name is a fresh GUID with the dashes removed, for example "3f2a…"
                 // with 32 hex digits. This keeps concurrent calls on one connection from
                 // colliding.
                 DataTable rs = ExecuteDataTable(conn, string.Format(SelectAllSql, System.Guid.NewGuid().ToString().Replace("-", ""), (int)type));
-                // ExecuteDataTable swallows SQL errors and returns an empty table, so a failed
-                // query yields an empty list rather than null.
+                // ExecuteDataTable passes SQL errors on, so a failed query gives null below.
                 foreach (DataRow dr in rs.Rows)
                 {
                     byte[] data = (byte[])dr["data"];
@@ -821,16 +823,19 @@ namespace PriviZo.Functions.WebBackup
 
 
                     // SortedList.Add throws on a repeated record_id. The catch below then returns
-                    // null for the whole call. Bitmaps already created are not disposed in that
-                    // case and belong to no one.
+                    // null for the whole call and disposes the bitmaps already listed.
                     list.Add(Convert.ToInt32(dr["record_id"]), bitmap);
                 }
                 return list;
             }
             catch
             {
-                // Callers own the returned Bitmaps and must dispose them; null means decoding or
-                // adding failed.
+                // Callers own the returned Bitmaps and must dispose them; null means the query,
+                // decoding or adding failed.
+                foreach (System.Drawing.Image image in list.Values)
+                {
+                    image.Dispose();
+                }
                 return null;
             }
             finally
@@ -890,7 +895,10 @@ namespace PriviZo.Functions.WebBackup
                 dt.Fill(rel);
             }
             catch
-            { }
+            {
+                // A failed query is passed on, so the caller can tell it from no rows.
+                throw;
+            }
             finally
             {
                 if (dt != null)
@@ -941,16 +949,23 @@ namespace PriviZo.Functions.WebBackup
         private byte[] GetImgByte(Image srcImg, ImageFormat imgType)
         {
             // The image is encoded through a temporary file and read back into memory as the byte
-            // array that is stored.
+            // array that is stored. The file is deleted afterwards.
             string tempfile = System.IO.Path.GetTempFileName();
-            srcImg.Save(tempfile, imgType);
-            using (FileStream fs = new FileStream(tempfile, FileMode.Open, FileAccess.Read))
+            try
             {
-                byte[] bytes = new byte[fs.Length];
-                // A single Read call is relied on to fill the whole buffer of file length.
-                fs.Read(bytes, 0, (int)fs.Length);
-                fs.Close();
-                return bytes;
+                srcImg.Save(tempfile, imgType);
+                using (FileStream fs = new FileStream(tempfile, FileMode.Open, FileAccess.Read))
+                {
+                    byte[] bytes = new byte[fs.Length];
+                    // A single Read call is relied on to fill the whole buffer of file length.
+                    fs.Read(bytes, 0, (int)fs.Length);
+                    fs.Close();
+                    return bytes;
+                }
+            }
+            finally
+            {
+                File.Delete(tempfile);
             }
         }
 

@@ -385,38 +385,39 @@ namespace PriviZo.Functions.WebBackup
 
             ContactPerson target = (ContactPerson)lv_Target_Contact.Tag;
             DateTime time;
+            // The value is the row's second column; its own text is the field's label.
             switch (item.Name)
             {
                 case "GroupName":
-                    target.GroupName = item.Text;
+                    target.GroupName = item.SubItems[1].Text;
                     break;
 
                 case "Organization":
-                    target.Organization = item.Text;
+                    target.Organization = item.SubItems[1].Text;
                     break;
 
                 case "Department":
-                    target.Department = item.Text;
+                    target.Department = item.SubItems[1].Text;
                     break;
 
                 case "JobTitle":
-                    target.JobTitle = item.Text;
+                    target.JobTitle = item.SubItems[1].Text;
                     break;
 
                 case "Prefix":
-                    target.Prefix = item.Text;
+                    target.Prefix = item.SubItems[1].Text;
                     break;
 
                 case "Suffix":
-                    target.Suffix = item.Text;
+                    target.Suffix = item.SubItems[1].Text;
                     break;
 
                 case "NickName":
-                    target.NickName = item.Text;
+                    target.NickName = item.SubItems[1].Text;
                     break;
 
                 case "Birthday":
-                    if (DateTime.TryParse(item.Text, out time))
+                    if (DateTime.TryParse(item.SubItems[1].Text, out time))
                     {
                         target.Birthday = time;
                     }

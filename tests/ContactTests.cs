@@ -62,7 +62,8 @@ namespace PriviZo.Functions.WebBackup.Tests
         [Fact]
         public void ContactsBackUpAsVCards()
         {
-            string folder = Export(phones.Make("source"));
+            FolderPhone source = phones.Make("source");
+            string folder = Export(source);
 
             string[] files = Directory.GetFiles(Path.Combine(folder, "Contact")).Select(Path.GetFileName).OrderBy(f => f).ToArray();
             Assert.Equal(new[] { "Anna Berg.vcf", "Carl Dahl(1).vcf", "Carl Dahl.vcf" }, files);
@@ -75,6 +76,14 @@ namespace PriviZo.Functions.WebBackup.Tests
             Assert.Equal(UrlType_enum.Default, card.Urls[0].AddressType);
             Assert.Equal("Springfield", card.Addresses[0].Locality);
             Assert.Equal(new DateTime(1972, 1, 2, 8, 0, 0), card.BirthDate);
+
+            // Read without an image database, the contacts keep their numbers and addresses.
+            using (ContactDB db = new ContactDB(source.ToLocal(AddressBook), string.Empty, source))
+            {
+                ContactPerson anna = db.GetPersonDTOList(null).Single(p => p.FirstName == "Anna");
+                Assert.Contains(anna.PropertyList, p => p.Property == PropertyTypes.Phone);
+                Assert.Contains(anna.PropertyList, p => p.Property == PropertyTypes.Address);
+            }
         }
 
         [Fact]
@@ -158,6 +167,7 @@ namespace PriviZo.Functions.WebBackup.Tests
                 .Where(p => p.Property == PropertyTypes.Phone).Select(p => (string)p.Value).OrderBy(n => n).ToArray();
             Assert.Equal(new[] { "+1 555 0100", "+1 555 9999" }, numbers);
             Assert.DoesNotContain(people.Single(p => p.FirstName == "Anna").PropertyList, p => p.Property == PropertyTypes.Url);
+            Assert.Equal("Acme", people.Single(p => p.FirstName == "Anna").Organization);
             Assert.Equal(16, people.Single(p => p.FirstName == "Anna").Photo.Data.Height);
         }
 
@@ -168,7 +178,9 @@ namespace PriviZo.Functions.WebBackup.Tests
             using (ImageDB db = new ImageDB(phone.ToLocal(Images), phone))
             {
                 Photo photo = new Photo { Format = PhotoFormats.Original, InnerWidth = 20, Data = new Bitmap(20, 30) };
+                int tempFiles = Directory.GetFiles(Path.GetTempPath()).Length;
                 Assert.True(db.UpdatePhoto(1, photo));
+                Assert.Equal(tempFiles, Directory.GetFiles(Path.GetTempPath()).Length);
                 Assert.Equal(30, db.GetPhoto(1, PhotoFormats.Source).Data.Height);
 
                 Assert.True(db.DeletePhoto(1));
