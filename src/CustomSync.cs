@@ -194,9 +194,9 @@ namespace PriviZo.Functions.WebBackup
                         }
 
                         // A single file is recorded under an empty local path because it sits
-                        // directly in the staging folder.
+                        // directly in the staging folder, under its own name.
                         this.customItem.DataInfos.Add(new DataInfo(string.Empty, this.customItem.PhonePath, false));
-                        this.iphone.DownFromPhone(this.customItem.PhonePath, this.tmpFolder, null, null);
+                        this.iphone.DownFromPhone(this.customItem.PhonePath, this.tmpFolder + @"\" + fileName, null, null);
                     }
 
                     // Attributes are read only after DataInfos is complete, and the page file is
@@ -419,7 +419,9 @@ namespace PriviZo.Functions.WebBackup
                 string getAttributeMessage = this.ndResource.Language.GetString("WebBackup.Message.GetAttribute");
                 while (num5 < num6)
                 {
-                    if (num4 <= 0)
+                    // A cancel ends the reading, as in SetAttributes; the batch counters only
+                    // advance while it is not set.
+                    if (e.Cancel || num4 <= 0)
                     {
                         break;
                     }

@@ -137,20 +137,21 @@ namespace PriviZo.Functions.WebBackup
 
         /// <summary>
         /// Unzips a backup file into a new temporary folder and hands it to the restore wizard,
-        /// which removes the folder itself.
+        /// which removes the folder itself. A file that is no zip, or does not unzip whole, is
+        /// refused.
         /// </summary>
         internal void Restore(string zipFile)
         {
-            if (!ZipHelper.isZipFile(zipFile))
+            string tmpFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(tmpFolder);
+            if (!ZipHelper.isZipFile(zipFile) || ZipHelper.unzip(zipFile, tmpFolder) != 1)
             {
+                Directory.Delete(tmpFolder, true);
                 MessageBox.Show(ndResource.Language.GetString("WebBackup.Message.NotBackupFile"),
                     ndResource.Language.GetString("Common.Message.Info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
 
-            string tmpFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(tmpFolder);
-            ZipHelper.unzip(zipFile, tmpFolder);
             iPhoneImportForm.ShowDialog(tmpFolder, ndMobile, ndResource);
         }
 

@@ -99,20 +99,26 @@ namespace PriviZo.Functions.WebBackup
                 {
                     // Sub events are forwarded with the component itself as sender, so listeners
                     // can tell which one is reporting.
+                    // They are detached again even when the component throws.
                     syncer.SyncSubProgress += new EventHandler<SyncProgressEventArgs>(syncer_SyncSubProgress);
                     syncer.SyncCompleted += new EventHandler<SyncCompletedEventArgs>(syncer_SyncSubCompleted);
 
-                    if (isImport)
+                    try
                     {
-                        syncer.Import();
+                        if (isImport)
+                        {
+                            syncer.Import();
+                        }
+                        else
+                        {
+                            syncer.Export();
+                        }
                     }
-                    else
+                    finally
                     {
-                        syncer.Export();
+                        syncer.SyncCompleted -= new EventHandler<SyncCompletedEventArgs>(syncer_SyncSubCompleted);
+                        syncer.SyncSubProgress -= new EventHandler<SyncProgressEventArgs>(syncer_SyncSubProgress);
                     }
-
-                    syncer.SyncCompleted -= new EventHandler<SyncCompletedEventArgs>(syncer_SyncSubCompleted);
-                    syncer.SyncSubProgress -= new EventHandler<SyncProgressEventArgs>(syncer_SyncSubProgress);
 
                     // The same args object is reused for every step, so a handler's Cancel
                     // persists and is checked only after the current component has finished.

@@ -15,12 +15,14 @@ namespace PriviZo.Functions.WebBackup
             try
             {
                 string[] folders = path.Replace("/", @"\").Split('\\');
-                // For "C:\a\b" this checks "C:", then "C:\a", then "C:\a\b".
-                // A full path such as "/a/b" has an empty first level, which is skipped.
+                // For "C:\a\b" this checks "C:\a", then "C:\a\b". Levels no longer than the
+                // path's root are skipped: the empty first level of "/a/b" or "\a\b", and the
+                // server and share of "\\server\share\a", which can't be created.
+                int rootLength = Path.GetPathRoot(path).Length;
                 for (int index = 1; index <= folders.Length; index++)
                 {
                     string createFolder = string.Join(@"\", folders, 0, index);
-                    if (createFolder.Length > 0 && !Directory.Exists(createFolder))
+                    if (createFolder.Length > rootLength && !Directory.Exists(createFolder))
                     {
                         Directory.CreateDirectory(createFolder);
                     }

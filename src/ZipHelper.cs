@@ -118,6 +118,19 @@ namespace PriviZo.Functions.WebBackup
             {
                 if (!string.IsNullOrEmpty(password))
                     s.Password = password;
+                // The overall total is the unpacked size of every entry, read from the archive's
+                // directory, so it matches the bytes counted across all entries.
+                long total = 0;
+                if (progressCallback != null)
+                {
+                    using (ZipFile zip = new ZipFile(zipFile))
+                    {
+                        foreach (ZipEntry entry in zip)
+                        {
+                            total += entry.Size;
+                        }
+                    }
+                }
                 ZipEntry theEntry = null;
                 do
                 {
@@ -168,7 +181,7 @@ namespace PriviZo.Functions.WebBackup
                                             if (progressCallback != null)
                                             {
                                                 x += size;
-                                                progressCallback(s.Length, x, theEntry.Name, ref cancel);
+                                                progressCallback(total, x, theEntry.Name, ref cancel);
 
                                                 if (cancel)
                                                     break;
@@ -194,6 +207,9 @@ namespace PriviZo.Functions.WebBackup
                             }
                             catch (Exception)
                             {
+                                //异常1--文件无效或已经损坏或密码错误
+                                code = -1;
+                                break;
                             }
                         }
 

@@ -219,10 +219,12 @@ namespace PriviZo.Functions.WebBackup
             out string path)
         {
             path = string.Empty;
-            iPhoneBrowser brwIPhone = new iPhoneBrowser(iPhone,iResource) ;
-            DialogResult result = brwIPhone.ShowDialog(owner);
-            path = brwIPhone.iPath;
-            return result;
+            using (iPhoneBrowser brwIPhone = new iPhoneBrowser(iPhone,iResource))
+            {
+                DialogResult result = brwIPhone.ShowDialog(owner);
+                path = brwIPhone.iPath;
+                return result;
+            }
         }
 
         private void txt_Path_TextChanged(object sender, EventArgs e)

@@ -17,6 +17,8 @@ namespace PriviZo.Functions.WebBackup
         private string ndFolder = string.Empty;
 
         private int mintStep = 1;
+        // Set while InitSyncManager runs the import; FormClosing then holds the form open.
+        private bool isImporting = false;
         private SyncManager ndSync;
         private iPhoneInterface ndMobile;
         private delegate void iPhone_ConnectDelegate(object sender, NotificationMessage args);
@@ -81,12 +83,21 @@ namespace PriviZo.Functions.WebBackup
         }
 
         /// <summary>
-        /// Only a cancel from step 1 sets DialogResult to Cancel, so the extracted folder is
-        /// removed here. After an import, ExportCompleted removes it. Delete errors are ignored so
-        /// closing is never blocked.
+        /// While the import runs, closing the window only stops it, as Cancel does, and the form
+        /// closes once InitSyncManager returns. Otherwise a cancel from step 1 sets DialogResult
+        /// to Cancel, so the extracted folder is removed here. After an import, ExportCompleted
+        /// removes it. Delete errors are ignored, so they never keep the form open.
         /// </summary>
         private void iPhoneImportForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (isImporting)
+            {
+                e.Cancel = true;
+                nd_btn_Cancel.Enabled = false;
+                isCancel = true;
+                return;
+            }
+
             if (DialogResult == DialogResult.Cancel)
             {
                 try
@@ -119,6 +130,7 @@ namespace PriviZo.Functions.WebBackup
 
         private void InitSyncManager()
         {
+            isImporting = true;
             try
             {
                 // Keeps only the items from this run's folders.
@@ -182,6 +194,7 @@ namespace PriviZo.Functions.WebBackup
             finally
             {
                 // The form closes after the import however it ended, including failure and cancel.
+                isImporting = false;
                 Close();
             }
         }

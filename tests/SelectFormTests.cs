@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using PriviZo.Mobile.iPhone;
 using Xunit;
@@ -73,17 +74,66 @@ namespace PriviZo.Functions.WebBackup.Tests
         }
 
         [Fact]
-        public void RestoreRefusesAFileThatIsNotAZip()
+        public void ClosingTheWizardWhileItRestoresStopsTheRestoreBeforeTheWizardCloses()
         {
             FolderPhone phone = phones.Make("phone");
-            string text = Path.Combine(phones.Work, "backup.zip");
-            File.WriteAllText(text, "no zip");
+            string backup = phones.Folder("backup");
+            new CustomSync(phone, TestPhone.Resource, phones.Folder("backup/Custom1"), Recordings, true).Export();
+            string zip = Path.Combine(phones.Work, "backup.zip");
+            ZipHelper.PackFiles(zip, backup);
+            bool stillOpen = false;
+
+            // The user closes the window as soon as the restore has begun.
+            FormDriver.WhenShown("iPhoneImportForm", wizard =>
+            {
+                Timer close = new Timer { Interval = 1 };
+                close.Tick += delegate
+                {
+                    close.Dispose();
+                    wizard.Close();
+                    stillOpen = wizard.Visible;
+                };
+                close.Start();
+                FormDriver.Click(wizard, "btnNext_Click");
+            });
             using (FormDriver.MessageAnswerer messages = new FormDriver.MessageAnswerer())
             using (SelectForm form = new SelectForm(phone, TestPhone.Resource))
             {
                 form.Show();
+                form.Restore(zip);
+                Assert.True(stillOpen);
+                Assert.Empty(messages.Texts);
+            }
+        }
+
+        [Fact]
+        public void RestoreRefusesAFileThatIsNotAZipOrIsDamaged()
+        {
+            FolderPhone phone = phones.Make("phone");
+            string text = Path.Combine(phones.Work, "backup.zip");
+            File.WriteAllText(text, "no zip");
+            string backup = phones.Folder("backup");
+            new NoteSync(phone, TestPhone.Resource, phones.Folder("backup/ItemNote")).Export();
+            string damaged = Path.Combine(phones.Work, "damaged.zip");
+            ZipHelper.PackFiles(damaged, backup);
+            ZipHelperTests.DamageFirstEntry(damaged);
+            // A wizard opened on a refused file is closed again, so the test ends.
+            using (Timer closeWizard = new Timer { Interval = 50 })
+            using (FormDriver.MessageAnswerer messages = new FormDriver.MessageAnswerer())
+            using (SelectForm form = new SelectForm(phone, TestPhone.Resource))
+            {
+                closeWizard.Tick += delegate
+                {
+                    foreach (Form wizard in Application.OpenForms.OfType<iPhoneImportForm>().ToList())
+                    {
+                        wizard.Close();
+                    }
+                };
+                closeWizard.Start();
+                form.Show();
                 form.Restore(text);
-                Assert.Equal(new[] { "This file is not a backup file." }, messages.Texts);
+                form.Restore(damaged);
+                Assert.Equal(new[] { "This file is not a backup file.", "This file is not a backup file." }, messages.Texts);
             }
         }
 

@@ -251,6 +251,20 @@ namespace PriviZo.Functions.WebBackup.Tests
         }
 
         [Fact]
+        public void CustomFolderExportStopsReadingAttributesOnCancel()
+        {
+            FolderPhone phone = phones.Make("phone");
+            CustomSync sync = new CustomSync(phone, TestPhone.Resource, phones.Folder("Custom1"), "/private/var/mobile/Media/Recordings", true);
+            string reading = TestPhone.Resource.Language.GetString("WebBackup.Message.GetAttribute");
+            sync.SyncSubProgress += (o, e) => e.Cancel |= e.Text == string.Format(reading, e.Step, e.Total);
+
+            System.Threading.Tasks.Task<bool> export = System.Threading.Tasks.Task.Run(() => sync.Export());
+
+            Assert.True(export.Wait(20000));
+            Assert.True(export.Result);
+        }
+
+        [Fact]
         public void CustomItemsSetAttributesInBatchesOfAThousand()
         {
             FolderPhone source = phones.Make("source");

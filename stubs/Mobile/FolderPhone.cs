@@ -95,19 +95,20 @@ namespace PriviZo.Mobile.iPhone
             {
                 return false;
             }
-            string target = localPath.Replace('\\', '/');
-            if (Directory.Exists(target))
+            // The local path names the file itself; a folder there can't be written. (Mono's
+            // File.Copy would copy into the folder instead.)
+            using (FileStream from = File.OpenRead(source))
+            using (FileStream to = File.Create(localPath.Replace('\\', '/')))
             {
-                target = Path.Combine(target, Path.GetFileName(source));
+                from.CopyTo(to);
             }
-            File.Copy(source, target, true);
             return true;
         }
 
         public bool CopyToPhone(string localPath, string phonePath, object arg1, object arg2)
         {
             string source = localPath.Replace('\\', '/');
-            if (!File.Exists(source))
+            if (!IsConnected || !File.Exists(source))
             {
                 return false;
             }
