@@ -106,22 +106,23 @@ namespace PriviZo.Functions.WebBackup
                                     g = Util.GetValue<int>(dr["color_g"], 0), 
                                     b = Util.GetValue<int>(dr["color_b"], 0);
 
-                                // A negative colour component is shifted by 127, so -1 becomes
-                                // 126. This keeps each value non-negative for Color.FromArgb,
-                                // which throws outside 0..255.
+                                // A negative colour component is a byte stored signed, so it is
+                                // shifted by 256: -1 becomes 255 and -128 becomes 128. This keeps
+                                // each value within 0..255 for Color.FromArgb, which throws
+                                // outside it.
                                 if (r < 0)
                                 {
-                                    r += 127;
+                                    r += 256;
                                 }
 
                                 if (g < 0)
                                 {
-                                    g += 127;
+                                    g += 256;
                                 }
 
                                 if (b < 0)
                                 {
-                                    b += 127;
+                                    b += 256;
                                 }
 
                                 cEntity.Color = System.Drawing.Color.FromArgb(r, g, b);
@@ -716,9 +717,10 @@ namespace PriviZo.Functions.WebBackup
                                     {
                                         // The callback receives the total count, a 1-based
                                         // position and the calendar title. Returning false ends
-                                        // the whole import.
+                                        // the whole import; the events written so far are kept.
                                         if (!callback(cEntity.EventList.Count, ++index, cEntity.Title))
                                         {
+                                            tran.Commit();
                                             return;
                                         }
                                     }

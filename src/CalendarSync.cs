@@ -118,6 +118,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "calendar");
                 SyncCompletedEventArgs ec = new SyncCompletedEventArgs("calendar");
+                string tmpFile = null;
 
                 try
                 {
@@ -128,7 +129,7 @@ namespace PriviZo.Functions.WebBackup
                     }
 
                     // 下载数据库文件
-                    string tmpFile = Path.GetTempFileName();
+                    tmpFile = Path.GetTempFileName();
                     if (iphone.DownFromPhone(Calendar_DB, tmpFile, null, null))
                     {
                         using (CalendarDB dbclass = new CalendarDB(tmpFile, this.iphone.VersionNumber))
@@ -159,18 +160,25 @@ namespace PriviZo.Functions.WebBackup
                             dbclass.AddExceptionToCalendarEntityList(ref calendarList);
 
                             // 如果没有中断的话，再进行后续的操作...
-                            if (e.Interrupt == false)
+                            // A file that can't be written is an error for the completed event.
+                            if (e.Interrupt == false && !EntityToTable(calendarList, tmpFolder + @"\calendar.dat"))
                             {
-                                EntityToTable(calendarList, tmpFolder + @"\calendar.dat");
+                                throw new IOException(tmpFolder + @"\calendar.dat");
                             }
                         }
                     }
-
-                    File.Delete(tmpFile);
                 }
                 catch (Exception e1)
                 {
                     ec.LastErr = e1;
+                }
+                finally
+                {
+                    // The temp copy is deleted however the export ended.
+                    if (File.Exists(tmpFile))
+                    {
+                        File.Delete(tmpFile);
+                    }
                 }
 
                 if (this.SyncCompletedEvent != null)
@@ -194,6 +202,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "calendar");
                 SyncCompletedEventArgs ec = new SyncCompletedEventArgs("calendar");
+                string tmpFile = null;
 
                 try
                 {
@@ -206,7 +215,7 @@ namespace PriviZo.Functions.WebBackup
                         if (calendarList != null && calendarList.Count > 0)
                         {
                             // 下载数据库文件
-                            string tmpFile = Path.GetTempFileName();
+                            tmpFile = Path.GetTempFileName();
                             if (iphone.DownFromPhone(Calendar_DB, tmpFile, null, null))
                             {
                                 // 将数据写入数据库中去。
@@ -249,14 +258,20 @@ namespace PriviZo.Functions.WebBackup
                                     }
                                 }
                             }
-
-                            File.Delete(tmpFile);
                         }
                     }
                 }
                 catch (Exception e2)
                 {
                     ec.LastErr = e2;
+                }
+                finally
+                {
+                    // The temp copy is deleted however the import ended.
+                    if (File.Exists(tmpFile))
+                    {
+                        File.Delete(tmpFile);
+                    }
                 }
 
                 if (this.SyncCompletedEvent != null)

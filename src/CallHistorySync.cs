@@ -168,6 +168,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "callhistory");
                 SyncCompletedEventArgs ec = new SyncCompletedEventArgs("callhistory");
+                string tmpFile = null;
 
                 try
                 {
@@ -178,7 +179,7 @@ namespace PriviZo.Functions.WebBackup
                     }
 
                     // 下载数据库文件
-                    string tmpFile = Path.GetTempFileName();
+                    tmpFile = Path.GetTempFileName();
                     if (iphone.DownFromPhone(CallHistory_DB, tmpFile, null, null))
                     {
                         // 连接数据库
@@ -251,12 +252,18 @@ namespace PriviZo.Functions.WebBackup
                             conn.Close();
                         }
                     }
-
-                    File.Delete(tmpFile);
                 }
                 catch (Exception e1)
                 {
                     ec.LastErr = e1;
+                }
+                finally
+                {
+                    // The temp copy is deleted however the export ended.
+                    if (File.Exists(tmpFile))
+                    {
+                        File.Delete(tmpFile);
+                    }
                 }
 
                 if (this.SyncCompletedEvent != null)
@@ -276,6 +283,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "callhistory");
                 SyncCompletedEventArgs ec = new SyncCompletedEventArgs("callhistory");
+                string tmpFile = null;
 
                 try
                 {
@@ -308,7 +316,7 @@ namespace PriviZo.Functions.WebBackup
                             }
 
                             // 下载iPhone端的Sqlite数据库文件到本地        
-                            string tmpFile = Path.GetTempFileName();
+                            tmpFile = Path.GetTempFileName();
                             if (iphone.DownFromPhone(CallHistory_DB, tmpFile, null, null))
                             {                                
                                 // 建立连接
@@ -405,8 +413,6 @@ namespace PriviZo.Functions.WebBackup
                                         retValue = true;
                                     }
                                 }
-
-                                File.Delete(tmpFile);
                             }
                         }
                     }
@@ -414,6 +420,15 @@ namespace PriviZo.Functions.WebBackup
                 catch (Exception e1)
                 {
                     ec.LastErr = e1;
+                }
+                finally
+                {
+                    // The temp copy is deleted however the import ended, a failed download
+                    // included.
+                    if (File.Exists(tmpFile))
+                    {
+                        File.Delete(tmpFile);
+                    }
                 }
 
                 if (this.SyncCompletedEvent != null)

@@ -53,6 +53,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs se = new SyncProgressEventArgs(0, 0, "note");
                 SyncCompletedEventArgs ce = new SyncCompletedEventArgs("note");
+                string tmpFile = null;
                 
                 try
                 {
@@ -62,7 +63,7 @@ namespace PriviZo.Functions.WebBackup
 
                     // The database is copied to a local temp file and opened there, because SQLite
                     // cannot open it on the device.
-                    string tmpFile = System.IO.Path.GetTempFileName();
+                    tmpFile = System.IO.Path.GetTempFileName();
                     if (iphone.DownFromPhone(Note_DB, tmpFile, null, null))
                     {
                         using (System.Data.SQLite.SQLiteConnection conn = new System.Data.SQLite.SQLiteConnection("Data Source=" + tmpFile + ";Version=3"))
@@ -97,7 +98,7 @@ namespace PriviZo.Functions.WebBackup
                             if (iphone.VersionNumber >= 400)
                             {
                                 //[Note]讀取備忘錄
-                                sql = @"select n.z_pk as rowid, n.ztitle as title, n.zsummary as summary, cast(n.zmodificationdate as integer ) as creation_date, b.zcontent as data 
+                                sql = @"select n.z_pk as rowid, n.ztitle as title, n.zsummary as summary, cast(n.zcreationdate as integer ) as creation_date, cast(n.zmodificationdate as integer ) as modification_date, b.zcontent as data 
                                         from [znote] as n left join [znotebody] as b on n.z_pk = b.zowner order by creation_date desc";
                             }
                             else
@@ -158,15 +159,18 @@ namespace PriviZo.Functions.WebBackup
                         }
                     }
 
-                    // The temp copy is deleted whether or not the download succeeded. It is
-                    // skipped if an exception was thrown.
-                    System.IO.File.Delete(tmpFile);
                     #endregion
 
                 }
                 catch (Exception ex)
                 {
                     ce.LastErr = ex;
+                }
+                finally
+                {
+                    // The temp copy is deleted whether or not the download succeeded, an
+                    // exception included.
+                    if (System.IO.File.Exists(tmpFile)) System.IO.File.Delete(tmpFile);
                 }
 
                 // Completion is raised even after an error, with LastErr set; it is not raised
@@ -190,6 +194,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs se = new SyncProgressEventArgs(0, 0, "note");
                 SyncCompletedEventArgs ce = new SyncCompletedEventArgs("note");
+                string tmpFile = null;
 
                 try
                 {
@@ -209,7 +214,7 @@ namespace PriviZo.Functions.WebBackup
                             if (this.SyncSubProgress != null) this.SyncSubProgress(this, se);
                             #endregion
 
-                            string tmpFile = System.IO.Path.GetTempFileName();
+                            tmpFile = System.IO.Path.GetTempFileName();
 
                             if (iphone.DownFromPhone(Note_DB, tmpFile, null, null))
                             {
@@ -279,6 +284,7 @@ namespace PriviZo.Functions.WebBackup
                                             // rolls back only that note's znote and znotebody rows
                                             // together.
                                             System.Data.SQLite.SQLiteTransaction tran = conn.BeginTransaction();
+                                            result = string.Empty;
 
                                             sql = @"insert into [znote](z_pk, ztitle, zsummary, zcreationdate, zmodificationdate, z_ent, z_opt, zdeletedflag, zisbookkeepingentry, zstore, zbody) 
                                                         values({0}, '{1}','{2}',{3},{4}, 3, 1, 0, 0, 1, {5})";
@@ -307,9 +313,8 @@ namespace PriviZo.Functions.WebBackup
                                             SQLiteClass.ExecuteNoneQuery(sql, conn, null, tran, ref errmsg);
                                             result += errmsg;
 
-                                            // The errors are collected across the whole loop and
-                                            // never reset, so after one failed note every later
-                                            // note is also rolled back.
+                                            // The errors are collected for this note alone, so a
+                                            // failed note does not roll back the notes after it.
                                             if (string.IsNullOrEmpty(result))
                                             {
                                                 tran.Commit();
@@ -408,7 +413,7 @@ namespace PriviZo.Functions.WebBackup
 
                                 // The edited copy is written back only if the user did not
                                 // interrupt. After an interrupt, the device database is left
-                                // unchanged, but the temp file is still deleted.
+                                // unchanged.
                                 if (!se.Interrupt)
                                 {
                                     se.Text = ndResource.Language.GetString("WebBackup.Message.UploadNoteDB");
@@ -417,17 +422,15 @@ namespace PriviZo.Functions.WebBackup
                                     // The whole database file replaces the device's one, so notes
                                     // added on the phone between the download and this copy would
                                     // be lost.
-                                    iphone.CopyToPhone(tmpFile, Note_DB, null, null);
+                                    bool uploaded = iphone.CopyToPhone(tmpFile, Note_DB, null, null);
 
                                     string errmsg = string.Empty;
                                     iphone.SetAttribute(Util.SetAttributes(iphone.VersionNumber, Note_DB, "755"), ref errmsg);
 
-                                    // This reports success even when no note was inserted, and the
-                                    // result of CopyToPhone is not checked.
-                                    bRet = true;
+                                    // This reports success even when no note was inserted, as
+                                    // long as the upload went through.
+                                    bRet = uploaded;
                                 } 
-
-                                System.IO.File.Delete(tmpFile);
                             }
                         }
                     }
@@ -436,6 +439,12 @@ namespace PriviZo.Functions.WebBackup
                 catch (Exception ex)
                 {
                     ce.LastErr = ex;
+                }
+                finally
+                {
+                    // The temp copy is deleted however the import ended, a failed download
+                    // included.
+                    if (System.IO.File.Exists(tmpFile)) System.IO.File.Delete(tmpFile);
                 }
 
                 if (this.SyncCompleted != null) this.SyncCompleted(this, ce);

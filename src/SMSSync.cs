@@ -205,6 +205,8 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs br = new SyncProgressEventArgs(0, 0, "sms");
                 SyncCompletedEventArgs ed = new SyncCompletedEventArgs("sms");
+                String sqlFile = null;
+                SQLiteConnection smsConn = null;
 
                 try
                 {
@@ -213,10 +215,10 @@ namespace PriviZo.Functions.WebBackup
                     if (null != this.SyncSubProgress)
                     { this.SyncSubProgress(this, br); }
 
-                    String sqlFile = System.IO.Path.GetTempFileName();
+                    sqlFile = System.IO.Path.GetTempFileName();
                     if (this.iphone.DownFromPhone(SMS_DB, sqlFile, null, null))
                     {
-                        SQLiteConnection smsConn = new SQLiteConnection("Data Source=" + sqlFile + ";Version=3");
+                        smsConn = new SQLiteConnection("Data Source=" + sqlFile + ";Version=3");
                         smsConn.Open();
 
                         System.Data.DataTable dt = new System.Data.DataTable("sms");
@@ -376,12 +378,19 @@ namespace PriviZo.Functions.WebBackup
 
                         smsConn.Close();
                     }
-                    // The downloaded copy is deleted after use; if the download failed, only the
-                    // empty temp file is removed.
-                    File.Delete(sqlFile);
                 }
                 catch (Exception Err)
                 { ed.LastErr = Err; }
+                finally
+                {
+                    // The connection is released and the downloaded copy deleted after use, an
+                    // exception included; if the download failed, only the empty temp file is
+                    // removed.
+                    if (null != smsConn)
+                    { smsConn.Dispose(); }
+                    if (File.Exists(sqlFile))
+                    { File.Delete(sqlFile); }
+                }
 
                 if (null != this.SyncCompleted)
                 { this.SyncCompleted(this, ed); }
@@ -398,6 +407,7 @@ namespace PriviZo.Functions.WebBackup
             {
                 SyncProgressEventArgs br = new SyncProgressEventArgs(0, 0, "sms");
                 SyncCompletedEventArgs ed = new SyncCompletedEventArgs("sms");
+                String tmpFile = null;
                 try
                 {
                     String path = tmpFolder + @"\sms.dat";
@@ -447,7 +457,7 @@ namespace PriviZo.Functions.WebBackup
                             }
 
                             //下载短信数据库
-                            String tmpFile = System.IO.Path.GetTempFileName();
+                            tmpFile = System.IO.Path.GetTempFileName();
                             if (null != this.iphone && this.iphone.IsConnected)
                             {
                                 if (this.iphone.DownFromPhone(SMS_DB, tmpFile, null, null))
@@ -523,11 +533,11 @@ namespace PriviZo.Functions.WebBackup
 
                                                 // A row counts as a duplicate only when address,
                                                 // device time, text and flags all match an existing
-                                                // row. The text goes through Util.ReplaceSQL because
-                                                // it sits inside quotes in a DataTable filter
-                                                // expression.
+                                                // row. The address and text go through
+                                                // Util.ReplaceSQL because they sit inside quotes in a
+                                                // DataTable filter expression.
                                                 cmdStr = String.Format("address='{0}' and date={1} and text='{2}' and flags={3}",
-                                                    Common.DBConvertTo<String>(dr["address"], string.Empty),
+                                                    Util.ReplaceSQL(Common.DBConvertTo<String>(dr["address"], string.Empty)),
                                                     Common.GetPhoneTime(Common.DBConvertTo<DateTime>(dr["date"], DateTime.Now), DateTime.Parse("1970-01-01 08:00")),//date
                                                     Util.ReplaceSQL(Common.DBConvertTo<String>(dr["text"], string.Empty)),
                                                     Common.DBConvertTo<Int32>(dr["flags"], 2));
@@ -558,14 +568,15 @@ namespace PriviZo.Functions.WebBackup
 
                                             }
                                             // Every insert shares one transaction. An exception
-                                            // rolls back all of them, but renumbering and upload
-                                            // still go ahead unless the user interrupted.
+                                            // rolls back all of them and is passed on, so nothing is
+                                            // renumbered or uploaded and the error is reported.
                                             tr.Commit();
                                         }
                                         catch
                                         {
                                             if (null != tr)
                                                 tr.Rollback();
+                                            throw;
                                         }
 
                                         if (!br.Interrupt)
@@ -591,7 +602,7 @@ namespace PriviZo.Functions.WebBackup
 
                                     // The database is uploaded only when the import was not
                                     // interrupted and the device is still connected. The temp copy
-                                    // is deleted either way.
+                                    // is deleted either way, at the end.
                                     if (!br.Interrupt)
                                     {
                                         if (null != this.iphone && this.iphone.IsConnected)
@@ -610,7 +621,6 @@ namespace PriviZo.Functions.WebBackup
                                             bResult = true;
                                         }
                                     }
-                                    File.Delete(tmpFile);
                                 }
                             }
                         }
@@ -618,6 +628,11 @@ namespace PriviZo.Functions.WebBackup
                 }
                 catch (Exception Err)
                 { ed.LastErr = Err; }
+                finally
+                {
+                    if (File.Exists(tmpFile))
+                    { File.Delete(tmpFile); }
+                }
 
                 if (null != this.SyncCompleted)
                 { this.SyncCompleted(this, ed); }
@@ -896,7 +911,9 @@ namespace PriviZo.Functions.WebBackup
                                 newSMSInfo.AddressList = new List<String>();
                                 newSMSInfo.MsgIdList = new List<int>();
 
-                                newSMSInfo.AddressList.Add(sourceAddress);
+                                // Members are kept in their formatted form, the form the
+                                // later rows of this group are compared in.
+                                newSMSInfo.AddressList.Add(fmtAdrss);
                                 newSMSInfo.MsgIdList.Add(msgID);
 
                                 dic.Add(newKey, newSMSInfo);
@@ -996,11 +1013,12 @@ namespace PriviZo.Functions.WebBackup
                             fmtAdrss = Common2.PhoneNumberFormat(sourceAddress, true);
                             lstDelKey.Add(key);
 
+                            // Every message of the group moves to the conversation.
                             if (dic.ContainsKey(fmtAdrss))
                             {
                                 if (!dic[fmtAdrss].AddressList.Contains(sourceAddress))
                                     dic[fmtAdrss].AddressList.Add(sourceAddress);
-                                dic[fmtAdrss].MsgIdList.Add(msgID);
+                                dic[fmtAdrss].MsgIdList.AddRange(dic[key].MsgIdList);
                             }
                             else
                             {
@@ -1017,7 +1035,9 @@ namespace PriviZo.Functions.WebBackup
                                 newSMSInfo.MsgIdList = new List<int>();
 
                                 newSMSInfo.AddressList.Add(sourceAddress);
-                                newSMSInfo.MsgIdList.Add(msgID);
+                                newSMSInfo.MsgIdList.AddRange(dic[key].MsgIdList);
+                                // The conversation's member is the number itself.
+                                newSMSInfo.IncludePrefixAddress = fmtAdrss;
                                 dic.Add(fmtAdrss, newSMSInfo);
                                 incre++;
                             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
@@ -48,10 +49,12 @@ namespace PriviZo.Functions.WebBackup.Tests
             Assert.True(File.Exists(Path.Combine(folder, "note.dat")));
             Assert.True(new NoteSync(target, TestPhone.Resource, folder).Import());
 
-            DataTable notes = Query(target, target.CommonPath.Notes_DB, "select ztitle, zcontent from znote join znotebody on znote.z_pk = zowner order by znote.z_pk");
+            DataTable notes = Query(target, target.CommonPath.Notes_DB, "select ztitle, zcontent, cast(zcreationdate as integer) as created from znote join znotebody on znote.z_pk = zowner order by znote.z_pk");
             Assert.Equal(4, notes.Rows.Count);
             Assert.Equal("Ideas", notes.Rows[2]["ztitle"]);
             Assert.Equal("Milk, bread and eggs", notes.Rows[3]["zcontent"]);
+            // Shopping was made at 700000000 and changed at 700000500.
+            Assert.Equal(700000000L, notes.Rows[3]["created"]);
         }
 
         [Fact]
@@ -116,6 +119,13 @@ namespace PriviZo.Functions.WebBackup.Tests
             // Restored into the phone it came from, every event is already there.
             new CalendarSync(source, TestPhone.Resource, folder).Import();
             Assert.Equal(3, Query(source, calendarDb, times).Rows.Count);
+
+            // A backup that can't be written is an error.
+            CalendarSync missing = new CalendarSync(source, TestPhone.Resource, Path.Combine(phones.Work, "missing"));
+            Exception error = null;
+            missing.SyncCompleted += (o, e) => error = e.LastErr;
+            missing.Export();
+            Assert.IsType<IOException>(error);
         }
 
         [Fact]
@@ -171,6 +181,34 @@ namespace PriviZo.Functions.WebBackup.Tests
         }
 
         [Fact]
+        public void NotesImportRollsBackOnlyTheNoteThatFailsAndReportsAFailedUpload()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            // A counter behind the table gives the first note, Ideas, a key that is taken.
+            Execute(target, target.CommonPath.Notes_DB, "update Z_PRIMARYKEY set Z_MAX = 1 where Z_ENT = 3");
+            string folder = phones.Folder("ItemNote");
+            new NoteSync(source, TestPhone.Resource, folder).Export();
+
+            Assert.True(new NoteSync(target, TestPhone.Resource, folder).Import());
+            DataTable notes = Query(target, target.CommonPath.Notes_DB, "select ztitle from znote order by z_pk");
+            Assert.Equal(new[] { "Shopping", "Ideas", "Shopping" }, notes.Rows.Cast<DataRow>().Select(r => (string)r[0]).ToArray());
+
+            // The phone goes away while the notes are written back.
+            NoteSync again = new NoteSync(target, TestPhone.Resource, folder);
+            string uploading = TestPhone.Resource.Language.GetString("WebBackup.Message.UploadNoteDB");
+            string root = target.ToLocal("/");
+            again.SyncSubProgress += (o, e) =>
+            {
+                if (e.Text == uploading)
+                {
+                    Directory.Move(root, root.TrimEnd('/') + "-gone");
+                }
+            };
+            Assert.False(again.Import());
+        }
+
+        [Fact]
         public void CallHistorySkipsACallOnlyWhenEveryFieldMatches()
         {
             FolderPhone source = phones.Make("source");
@@ -207,6 +245,37 @@ namespace PriviZo.Functions.WebBackup.Tests
         }
 
         [Fact]
+        public void MessageImportThatFailsIsReportedAndNotWrittenBack()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            string smsDb = "/private/var/mobile/Library/SMS/sms.db";
+            Execute(target, smsDb, "delete from message; create trigger refuse before insert on message when new.text = 'Lunch today?' begin select raise(abort, 'refused'); end;");
+            string folder = phones.Folder("ItemSMS");
+            new SMSSync(source, TestPhone.Resource, folder).Export();
+
+            Assert.False(new SMSSync(target, TestPhone.Resource, folder).Import());
+            Assert.Equal(0, Query(target, smsDb, "select * from message").Rows.Count);
+        }
+
+        [Fact]
+        public void MessageGroupLeftWithOneAddressJoinsThatConversationWithAllItsMessages()
+        {
+            FolderPhone source = phones.Make("source");
+            FolderPhone target = phones.Make("target");
+            string smsDb = "/private/var/mobile/Library/SMS/sms.db";
+            Execute(target, smsDb, "insert into message(address, date, text, flags, group_id, association_id) values('+15550300', 1700000200, 'One', 3, 0, 700), ('+15550300', 1700000260, 'Two', 3, 0, 700)");
+            string folder = phones.Folder("ItemSMS");
+            new SMSSync(source, TestPhone.Resource, folder).Export();
+
+            new SMSSync(target, TestPhone.Resource, folder).Import();
+
+            DataTable groups = Query(target, smsDb, "select distinct m.group_id, g.address from message m left join group_member g on g.group_id = m.group_id where m.text in ('One', 'Two')");
+            Assert.Equal(1, groups.Rows.Count);
+            Assert.Equal("+15550300", groups.Rows[0]["address"]);
+        }
+
+        [Fact]
         public void CalendarRepeatRulesAndDatabaseCalls()
         {
             FolderPhone source = phones.Make("source");
@@ -234,6 +303,17 @@ namespace PriviZo.Functions.WebBackup.Tests
                 CalendarEventEntity added = new CalendarEventEntity { Name = "Added", Start = new DateTime(2024, 5, 1, 10, 0, 0), End = new DateTime(2024, 5, 1, 11, 0, 0), CalendarID = found.ID, TimeZone = "UTC" };
                 Assert.True(db.AddCalendarEvent(added));
                 Assert.Equal(4, db.ExportCalendarEventList(null).Count);
+
+                // A cancel at the second event keeps the first one.
+                CalendarEntity work = new CalendarEntity { Title = "Work" };
+                work.EventList.Add(new CalendarEventEntity { Name = "Kept", Start = new DateTime(2024, 6, 1, 9, 0, 0), End = new DateTime(2024, 6, 1, 10, 0, 0), TimeZone = "UTC" });
+                work.EventList.Add(new CalendarEventEntity { Name = "Cancelled", Start = new DateTime(2024, 6, 2, 9, 0, 0), End = new DateTime(2024, 6, 2, 10, 0, 0), TimeZone = "UTC" });
+                db.ImportCalendarList(new List<CalendarEntity> { work }, (total, current, title) => current < 2);
+                Assert.Equal(new object[] { "Kept" }, Query(target, calendarDb, "select summary from Event join Calendar on Calendar.ROWID = calendar_id where title = 'Work'").Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
+
+                // A colour component stored as a signed byte.
+                Execute(target, calendarDb, "update Calendar set color_g = -1, color_is_display = 1 where title = 'Home'");
+                Assert.Equal(255, db.GetCalendarSimpleEntity(found.ID).Color.G);
             }
         }
 
