@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using PriviZo.Mobile.iPhone;
 using Xunit;
 
@@ -331,17 +332,17 @@ namespace PriviZo.Functions.WebBackup.Tests
         }
 
         [Fact]
-        public void CustomFolderExportStopsReadingAttributesOnCancel()
+        public async Task CustomFolderExportStopsReadingAttributesOnCancel()
         {
             FolderPhone phone = phones.Make("phone");
             CustomSync sync = new CustomSync(phone, TestPhone.Resource, phones.Folder("Custom1"), "/private/var/mobile/Media/Recordings", true);
             string reading = TestPhone.Resource.Language.GetString("WebBackup.Message.GetAttribute");
             sync.SyncSubProgress += (o, e) => e.Cancel |= e.Text == string.Format(reading, e.Step, e.Total);
 
-            System.Threading.Tasks.Task<bool> export = System.Threading.Tasks.Task.Run(() => sync.Export());
+            Task<bool> export = Task.Run(() => sync.Export());
 
-            Assert.True(export.Wait(20000));
-            Assert.True(export.Result);
+            Assert.Same(export, await Task.WhenAny(export, Task.Delay(20000)));
+            Assert.True(await export);
         }
 
         [Fact]
