@@ -106,9 +106,9 @@ namespace PriviZo.Functions.WebBackup
         /// </summary>
         public bool Import()
         {
-            bool flag = false;
+            bool result = false;
             SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "custom");
-            SyncCompletedEventArgs args2 = new SyncCompletedEventArgs(this.tmpFolder);
+            SyncCompletedEventArgs completedArgs = new SyncCompletedEventArgs(this.tmpFolder);
             try
             {
                 if (this.iphone.IsConnected)
@@ -140,19 +140,19 @@ namespace PriviZo.Functions.WebBackup
                     // phone.
                     this.SetAttributes();
 
-                    flag = true;
+                    result = true;
                 }
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
-                args2.LastErr = exception1;
+                completedArgs.LastErr = ex;
             }
 
             if (this.syncCompletedHandler != null)
             {
-                this.syncCompletedHandler(this, args2);
+                this.syncCompletedHandler(this, completedArgs);
             }
-            return flag;
+            return result;
         }
 
         /// <summary>
@@ -161,9 +161,9 @@ namespace PriviZo.Functions.WebBackup
         /// </summary>
         public bool Export()
         {
-            bool flag = false;
+            bool result = false;
             SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "custom");
-            SyncCompletedEventArgs args2 = new SyncCompletedEventArgs(this.tmpFolder);
+            SyncCompletedEventArgs completedArgs = new SyncCompletedEventArgs(this.tmpFolder);
             try
             {
                 if (this.iphone.IsConnected)
@@ -205,18 +205,18 @@ namespace PriviZo.Functions.WebBackup
 
                     PriviZo.SDK.Utility.Common.Serialize<BackDataItem>(pageFile, this.customItem);
 
-                    flag = true;
+                    result = true;
                 }
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
-                args2.LastErr = exception1;
+                completedArgs.LastErr = ex;
             }
             if (this.syncCompletedHandler != null)
             {
-                this.syncCompletedHandler(this, args2);
+                this.syncCompletedHandler(this, completedArgs);
             }
-            return flag;
+            return result;
         }
 
         /// <summary>
@@ -226,27 +226,26 @@ namespace PriviZo.Functions.WebBackup
         /// </summary>
         private bool SetAttributes()
         {
-            bool flag = false;
+            bool succeeded = false;
             StringBuilder builder = new StringBuilder();
             try
             {
                 SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "custom");
-                SyncCompletedEventArgs args2 = new SyncCompletedEventArgs(this.tmpFolder);
                 string output = string.Empty;
-                StringBuilder builder2 = new StringBuilder();
+                StringBuilder attributes = new StringBuilder();
                 List<DataInfo> list;
                 int counter = 0;
-                int num3 = 0x3e8;
-                int num4 = this.customItem.DataInfos.Count;
-                int num5 = 0;
+                int batchSize = 1000;
+                int remaining = this.customItem.DataInfos.Count;
+                int batch = 0;
                 // Ceiling division, e.g. 2500 items give 2 + 1 = 3 batches; 0 items give 0, so the
                 // loop is skipped.
-                int num6 = (num4 / num3) + ((num4 % num3) == 0 ? 0 : 1);
+                int batchCount = (remaining / batchSize) + ((remaining % batchSize) == 0 ? 0 : 1);
                 int count = 0;
                 int maxTryTime = 5;
                 e.Total = this.customItem.DataInfos.Count;
                 string changeAttributeInfo = this.ndResource.Language.GetString("WebBackup.Message.SetAttribute");
-                while (num5 < num6)
+                while (batch < batchCount)
                 {
                     if (e.Cancel)
                     {
@@ -254,11 +253,11 @@ namespace PriviZo.Functions.WebBackup
                     }
                     // The last batch shrinks to what remains: for 2500 items the batches are 1000,
                     // 1000, 500.
-                    if (num3 > num4)
+                    if (batchSize > remaining)
                     {
-                        num3 = num4;
+                        batchSize = remaining;
                     }
-                    list = this.customItem.DataInfos.GetRange(counter, num3);
+                    list = this.customItem.DataInfos.GetRange(counter, batchSize);
                     e.Text = string.Format(changeAttributeInfo, e.Step, e.Total);
                     if (this.syncSubProgressHandler != null)
                     {
@@ -270,11 +269,11 @@ namespace PriviZo.Functions.WebBackup
                         {
                             break;
                         }
-                        e.Step += num3;
+                        e.Step += batchSize;
 
                         if ((list != null) && (list.Count > 0))
                         {
-                            builder2.Remove(0, builder2.Length);
+                            attributes.Remove(0, attributes.Length);
                             foreach (DataInfo info in list)
                             {
                                 // Items without both values were never read from the phone and are
@@ -287,28 +286,28 @@ namespace PriviZo.Functions.WebBackup
                                         // also get owner 501 instead of the saved owner.
                                         if (info.IPath.Contains("var/mobile/"))
                                         {
-                                            builder2.Append("501" + '\t' + info.IPath + '\t' + "777" + '\n');
+                                            attributes.Append("501" + '\t' + info.IPath + '\t' + "777" + '\n');
                                         }
                                         else
                                         {
-                                            builder2.Append(info.Owner + '\t' + info.IPath + '\t' + "777" + '\n');
+                                            attributes.Append(info.Owner + '\t' + info.IPath + '\t' + "777" + '\n');
                                         }
                                     }
                                     else
                                     {
-                                        builder2.Append(info.Owner + '\t' + info.IPath + '\t' + info.Power + '\n');
+                                        attributes.Append(info.Owner + '\t' + info.IPath + '\t' + info.Power + '\n');
                                     }
                                 }
                             }
 
                             count = 0;
-                            flag = false;
-                            if (builder2.Length > 0)
+                            succeeded = false;
+                            if (attributes.Length > 0)
                             {
                                 // Retries after a failed command, pumping UI messages between 50
                                 // ms waits, until more than five retries have failed or the user
                                 // cancels.
-                                while (!(flag = this.iphone.ExecuteCmd("SetAttribute", builder2.ToString(), ref output)))
+                                while (!(succeeded = this.iphone.ExecuteCmd("SetAttribute", attributes.ToString(), ref output)))
                                 {
                                     Application.DoEvents();
                                     System.Threading.Thread.Sleep(50);
@@ -322,7 +321,7 @@ namespace PriviZo.Functions.WebBackup
 
                             string sectionString;
                             DataInfo mItem;
-                            if (flag)
+                            if (succeeded)
                             {
                                 string[] outputStrArray = output.Split(new char[] { '\n' });
                                 mItem = null;
@@ -352,11 +351,11 @@ namespace PriviZo.Functions.WebBackup
                                         }
                                         else
                                         {
-                                            foreach (DataInfo item2 in this.customItem.DataInfos)
+                                            foreach (DataInfo item in this.customItem.DataInfos)
                                             {
-                                                if (item2.IPath == sectionString)
+                                                if (item.IPath == sectionString)
                                                 {
-                                                    mItem = item2;
+                                                    mItem = item;
                                                     break;
                                                 }
                                             }
@@ -371,9 +370,9 @@ namespace PriviZo.Functions.WebBackup
                             }
                         }
 
-                        counter += num3;
-                        num4 -= num3;
-                        num5++;
+                        counter += batchSize;
+                        remaining -= batchSize;
+                        batch++;
                     }
                 }
 
@@ -390,7 +389,7 @@ namespace PriviZo.Functions.WebBackup
             catch
             {
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -399,37 +398,36 @@ namespace PriviZo.Functions.WebBackup
         /// </summary>
         private bool GetAttributes()
         {
-            bool flag = false;
+            bool succeeded = false;
             try
             {
                 SyncProgressEventArgs e = new SyncProgressEventArgs(0, 0, "custom");
-                SyncCompletedEventArgs args3 = new SyncCompletedEventArgs(this.tmpFolder);
                 string output = string.Empty;
                 StringBuilder builder = new StringBuilder();
                 List<DataInfo> list;
                 int counter = 0;
-                int num3 = 0x3e8;
-                int num4 = this.customItem.DataInfos.Count;
-                int num5 = 0;
+                int batchSize = 1000;
+                int remaining = this.customItem.DataInfos.Count;
+                int batch = 0;
                 // Same batch count as in SetAttributes, e.g. 1 item gives 1 batch.
-                int num6 = (num4 / num3) + ((num4 % num3) == 0 ? 0 : 1);
+                int batchCount = (remaining / batchSize) + ((remaining % batchSize) == 0 ? 0 : 1);
                 int count = 0;
                 int maxTryTime = 5;
                 e.Total = this.customItem.DataInfos.Count;
                 string getAttributeMessage = this.ndResource.Language.GetString("WebBackup.Message.GetAttribute");
-                while (num5 < num6)
+                while (batch < batchCount)
                 {
                     // A cancel ends the reading, as in SetAttributes; the batch counters only
                     // advance while it is not set.
-                    if (e.Cancel || num4 <= 0)
+                    if (e.Cancel || remaining <= 0)
                     {
                         break;
                     }
-                    if (num3 > num4)
+                    if (batchSize > remaining)
                     {
-                        num3 = num4;
+                        batchSize = remaining;
                     }
-                    list = this.customItem.DataInfos.GetRange(counter, num3);
+                    list = this.customItem.DataInfos.GetRange(counter, batchSize);
                     e.Text = string.Format(getAttributeMessage, e.Step, e.Total);
                     if (this.syncSubProgressHandler != null)
                     {
@@ -441,7 +439,7 @@ namespace PriviZo.Functions.WebBackup
                         {
                             break;
                         }
-                        e.Step += num3;
+                        e.Step += batchSize;
                         if ((list != null) && (list.Count > 0))
                         {
                             builder.Remove(0, builder.Length);
@@ -451,10 +449,10 @@ namespace PriviZo.Functions.WebBackup
                             }
 
                             count = 0;
-                            flag = false;
+                            succeeded = false;
                             // Same retry rule as in SetAttributes: more than five retries or a
                             // cancel ends it.
-                            while (!(flag = this.iphone.ExecuteCmd("GetAttribute", builder.ToString(), ref output)))
+                            while (!(succeeded = this.iphone.ExecuteCmd("GetAttribute", builder.ToString(), ref output)))
                             {
                                 Application.DoEvents();
                                 System.Threading.Thread.Sleep(50);
@@ -466,7 +464,7 @@ namespace PriviZo.Functions.WebBackup
                             }
 
                             string sectionString;
-                            if (flag)
+                            if (succeeded)
                             {
                                 string[] outputStrArray = output.Split(new char[] { '\n' });
                                 DataInfo mItem = null;
@@ -493,11 +491,11 @@ namespace PriviZo.Functions.WebBackup
                                         }
                                         else
                                         {
-                                            foreach (DataInfo item2 in list)
+                                            foreach (DataInfo item in list)
                                             {
-                                                if (item2.IPath == sectionString)
+                                                if (item.IPath == sectionString)
                                                 {
-                                                    mItem = item2;
+                                                    mItem = item;
                                                     break;
                                                 }
                                             }
@@ -513,9 +511,9 @@ namespace PriviZo.Functions.WebBackup
                             }
                         }
 
-                        counter += num3;
-                        num4 -= num3;
-                        num5++;
+                        counter += batchSize;
+                        remaining -= batchSize;
+                        batch++;
                     }
                 }
 
@@ -530,7 +528,7 @@ namespace PriviZo.Functions.WebBackup
             catch
             {
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -590,8 +588,8 @@ namespace PriviZo.Functions.WebBackup
         /// </summary>
         private void GetiPhoneFolderTotalFileCount(string folder, ref int count)
         {
-            string[] strArray1 = this.iphone.GetFiles(folder);
-            count += strArray1.Length;
+            string[] files = this.iphone.GetFiles(folder);
+            count += files.Length;
             foreach (string directory in this.iphone.GetDirectories(folder))
             {
                 this.GetiPhoneFolderTotalFileCount(folder.TrimEnd(new char[] { '/' }) + "/" + directory, ref count);
