@@ -69,8 +69,6 @@ namespace PriviZo.Functions.WebBackup
             bool isCancel = false;
             if (iphone != null && iphone.IsConnected == true)
             {
-                LoadContactProgressCallback fn = null;
-
                 SyncProgressEventArgs arg = new SyncProgressEventArgs(0, 0, "contact");
                 SyncCompletedEventArgs comArg = new SyncCompletedEventArgs("contact");
                 string contactDB = null;
@@ -96,9 +94,8 @@ namespace PriviZo.Functions.WebBackup
 
                     contact_db = new ContactDB(contactDB, contactImageDB, iphone);
                     // Progress callback for reading the databases. Returning false tells the
-                    // loader to stop. fn is always null here, so this delegate is the one that is
-                    // always used.
-                    List<ContactPerson> ContactPersonList = contact_db.GetPersonDTOList(fn ?? ((LoadContactProgressCallback)delegate(int current, int total, string text)
+                    // loader to stop.
+                    List<ContactPerson> ContactPersonList = contact_db.GetPersonDTOList(delegate(int current, int total, string text)
                     {
                         arg.Total = total;
                         arg.Step = current;
@@ -108,7 +105,7 @@ namespace PriviZo.Functions.WebBackup
                             return false;
                         else
                             return true;
-                    }));
+                    });
                     // The downloaded copies are read only while the contact list is built.
                     // Disposing here, before the temporary files are deleted at the end,
                     // releases the database on those files first.
@@ -308,7 +305,7 @@ namespace PriviZo.Functions.WebBackup
                                 // Photo sources are tried in order: photo, then source, then
                                 // thumbnail. The first one present is written.
                                 Image img = null;
-                                if (person.Photo != null && person.Photo != null)
+                                if (person.Photo != null)
                                     img = person.Photo.Data;
                                 if (img == null && person.Phote_Src != null)
                                     img = person.Phote_Src.Data;
@@ -396,11 +393,9 @@ namespace PriviZo.Functions.WebBackup
         /// </summary>
         public bool Import()
         {
-            bool isCancel = false;
+            bool result = false;
             if (iphone != null && iphone.IsConnected == true)
             {
-                PriviZo.Mobile.iPhone.LoadContactProgressCallback fn = null;
-
                 SyncProgressEventArgs arg = new SyncProgressEventArgs(0, 0, "contact");
                 SyncCompletedEventArgs comArg = new SyncCompletedEventArgs("contact");
                 try
@@ -614,10 +609,10 @@ namespace PriviZo.Functions.WebBackup
                                         case IMType_enum.Default: prop.LabelKey = "_$!<Other>!$_"; break;
                                         default: prop.LabelKey = im.CustomName; break;
                                     }
-                                    IMDTO iMDTO = new IMDTO();
-                                    iMDTO.Service = im.Label;
-                                    iMDTO.Username = im.Address;
-                                    prop.Value = iMDTO;
+                                    IMDTO imdto = new IMDTO();
+                                    imdto.Service = im.Label;
+                                    imdto.Username = im.Address;
+                                    prop.Value = imdto;
                                     person.PropertyList.Add(prop);
                                 }
                                 if (vcard.Dates.Count > 0)
@@ -686,7 +681,7 @@ namespace PriviZo.Functions.WebBackup
                             bool isImport;
                             try
                             {
-                                isImport = AddressBookDB.GetInstance(iphone).ImportContacts(ContactPersonList, out success, out failure, fn ?? ((PriviZo.Mobile.iPhone.LoadContactProgressCallback)delegate(int current, int total, string text)
+                                isImport = AddressBookDB.GetInstance(iphone).ImportContacts(ContactPersonList, out success, out failure, delegate(int current, int total, string text)
                                     {
                                         arg.Total = total;
                                         arg.Step = current;
@@ -696,7 +691,7 @@ namespace PriviZo.Functions.WebBackup
                                             return false;
                                         else
                                             return true;
-                                    }));
+                                    });
                             }
                             finally
                             {
@@ -709,10 +704,10 @@ namespace PriviZo.Functions.WebBackup
                                 // Sync runs only when the import reports success, so a failed or
                                 // interrupted import does not change the phone's data.
                                 AddressBookDB.GetInstance(iphone).Sync();
-                                isCancel = true;
+                                result = true;
                             }
                             else
-                                isCancel = false;
+                                result = false;
                         }
                     }
                 }
@@ -728,7 +723,7 @@ namespace PriviZo.Functions.WebBackup
                 }
             }
 
-            return isCancel;
+            return result;
         }
     }
 }
