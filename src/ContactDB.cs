@@ -68,10 +68,10 @@ namespace PriviZo.Functions.WebBackup
             DataTable dt = ExecuteQuery(querySql);
             if (dt != null && dt.Rows.Count > 0)
             {
-                int mulitCount;
+                int personId;
                 // Holds the ROWID of the person being built; a row with a different ROWID starts a
                 // new person.
-                int tempelementId = -1;
+                int currentPersonId = -1;
                 int count = 0;
                 ContactPerson person = null;
                 // Group of the person's first row. Only rows in this same group add properties, so
@@ -98,14 +98,14 @@ namespace PriviZo.Functions.WebBackup
                 {
                     try
                     {
-                        mulitCount = GetValue<int>(personRow["ROWID"], -1);
+                        personId = GetValue<int>(personRow["ROWID"], -1);
                         // Rows whose ROWID is missing or cannot be converted give -1 and are
                         // skipped.
-                        if (mulitCount != -1)
+                        if (personId != -1)
                         {
                             // Same person as the previous row; only a further group name can be
                             // new.
-                            if (mulitCount == tempelementId)
+                            if (personId == currentPersonId)
                             {
                                 string groupName = GetValue<string>(personRow["GroupName"], string.Empty);
                                 if (groupName.Length > 0)
@@ -124,9 +124,9 @@ namespace PriviZo.Functions.WebBackup
                             }
                             else
                             {
-                                tempelementId = mulitCount;
+                                currentPersonId = personId;
                                 person = new ContactPerson();
-                                person.ID = mulitCount;
+                                person.ID = personId;
                                 person.GroupName = GetValue<string>(personRow["GroupName"], string.Empty);
                                 tempGroupId = GetValue<string>(personRow["GroupID"], string.Empty);
                                 person.LastName = GetValue<string>(personRow["Last"], string.Empty);
@@ -228,8 +228,7 @@ namespace PriviZo.Functions.WebBackup
                                         case PropertyTypes.Address:
                                             try
                                             {
-                                                string addresssql = string.Empty;
-                                                addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
+                                                string addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
                                                 DataTable dtAdd = ExecuteQuery(addresssql);
                                                 if (dtAdd != null && dtAdd.Rows.Count > 0)
                                                 {
@@ -271,8 +270,7 @@ namespace PriviZo.Functions.WebBackup
                                         case PropertyTypes.IM:
                                             try
                                             {
-                                                string addresssql = string.Empty;
-                                                addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
+                                                string addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
                                                 DataTable dtAdd = ExecuteQuery(addresssql);
                                                 if (dtAdd != null && dtAdd.Rows.Count > 0)
                                                 {
@@ -312,8 +310,7 @@ namespace PriviZo.Functions.WebBackup
                                     {
                                         try
                                         {
-                                            string addresssql = string.Empty;
-                                            addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
+                                            string addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
                                             DataTable dtAdd = ExecuteQuery(addresssql);
                                             if (dtAdd != null && dtAdd.Rows.Count > 0)
                                             {
@@ -354,8 +351,7 @@ namespace PriviZo.Functions.WebBackup
                                     {
                                         try
                                         {
-                                            string addresssql = string.Empty;
-                                            addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
+                                            string addresssql = "SELECT A.*,B.value as keyvalue FROM ABMultiValueEntry as A LEFT join [ABMultiValueEntryKey] as B On A.[key] = B.rowid where A.parent_id = " + pro.UID;
                                             DataTable dtAdd = ExecuteQuery(addresssql);
                                             if (dtAdd != null && dtAdd.Rows.Count > 0)
                                             {
@@ -475,81 +471,81 @@ namespace PriviZo.Functions.WebBackup
                 #region Extend Properties
                 // Only non-empty fields become columns, so absent fields take the table's defaults
                 // instead of empty strings.
-                string fildElement = "INSERT INTO ABPerson(";
-                string fildValue = " VALUES(";
+                string fieldNames = "INSERT INTO ABPerson(";
+                string fieldValues = " VALUES(";
 
                 if (!string.IsNullOrEmpty(person.FirstName))
                 {
-                    fildElement = fildElement + "First,";
+                    fieldNames = fieldNames + "First,";
                     // Each text value passes through Util.ReplaceSQL before it goes between the
                     // single quotes.
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.FirstName) + "',";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.FirstName) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.LastName))
                 {
-                    fildElement = fildElement + "Last,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.LastName) + "',";
+                    fieldNames = fieldNames + "Last,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.LastName) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.MiddleName))
                 {
-                    fildElement = fildElement + "Middle,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.MiddleName) + "',";
+                    fieldNames = fieldNames + "Middle,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.MiddleName) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.FirstPhonetic))
                 {
-                    fildElement = fildElement + "FirstPhonetic,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.FirstPhonetic) + "',";
+                    fieldNames = fieldNames + "FirstPhonetic,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.FirstPhonetic) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.MiddlePhonetic))
                 {
-                    fildElement = fildElement + "MiddlePhonetic,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.MiddlePhonetic) + "',";
+                    fieldNames = fieldNames + "MiddlePhonetic,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.MiddlePhonetic) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.LastPhonetic))
                 {
-                    fildElement = fildElement + "LastPhonetic,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.LastPhonetic) + "',";
+                    fieldNames = fieldNames + "LastPhonetic,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.LastPhonetic) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.Organization))
                 {
-                    fildElement = fildElement + "Organization,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.Organization) + "',";
+                    fieldNames = fieldNames + "Organization,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.Organization) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.Department))
                 {
-                    fildElement = fildElement + "Department,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.Department) + "',";
+                    fieldNames = fieldNames + "Department,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.Department) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.Note))
                 {
-                    fildElement = fildElement + "Note,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.Note) + "',";
+                    fieldNames = fieldNames + "Note,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.Note) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.JobTitle))
                 {
-                    fildElement = fildElement + "JobTitle,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.JobTitle) + "',";
+                    fieldNames = fieldNames + "JobTitle,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.JobTitle) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.NickName))
                 {
-                    fildElement = fildElement + "NickName,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.NickName) + "',";
+                    fieldNames = fieldNames + "NickName,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.NickName) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.Prefix))
                 {
-                    fildElement = fildElement + "Prefix,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.Prefix) + "',";
+                    fieldNames = fieldNames + "Prefix,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.Prefix) + "',";
                 }
                 if (!string.IsNullOrEmpty(person.Suffix))
                 {
-                    fildElement = fildElement + "Suffix,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.Suffix) + "',";
+                    fieldNames = fieldNames + "Suffix,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.Suffix) + "',";
                 }
                 // A birthday equal to this fixed value is not written.
                 if (person.Birthday != null && person.Birthday.Value.ToString("yyyy-MM-dd HH:mm:ss") != "4501-01-01 00:00:00")
                 {
-                    fildElement = fildElement + "Birthday,";
-                    fildValue = fildValue + "'" + Common.GetPhoneTime(person.Birthday.Value).ToString() + "',";
+                    fieldNames = fieldNames + "Birthday,";
+                    fieldValues = fieldValues + "'" + Common.GetPhoneTime(person.Birthday.Value).ToString() + "',";
                 }
 
                 #endregion
@@ -557,20 +553,20 @@ namespace PriviZo.Functions.WebBackup
                 // A person with no name gets their ToString() text as CompositeNameFallback.
                 if (person.IsNoname())
                 {
-                    fildElement = fildElement + "CompositeNameFallback,";
-                    fildValue = fildValue + "'" + Util.ReplaceSQL(person.ToString()) + "',";
+                    fieldNames = fieldNames + "CompositeNameFallback,";
+                    fieldValues = fieldValues + "'" + Util.ReplaceSQL(person.ToString()) + "',";
                 }
                 // Address books at version 200 or above also need StoreId, set to 0.
                 if (version >= 200)
                 {
-                    fildElement = fildElement + "StoreId,";
-                    fildValue = fildValue + "0,";
+                    fieldNames = fieldNames + "StoreId,";
+                    fieldValues = fieldValues + "0,";
                 }
-                fildElement = fildElement + "Kind,CreationDate,ModificationDate)";
+                fieldNames = fieldNames + "Kind,CreationDate,ModificationDate)";
                 // Kind is always 0. Creation and modification dates are both the current time,
                 // converted to phone time.
-                fildValue = fildValue + "0," + Common.GetPhoneTime(DateTime.Now) + "," + Common.GetPhoneTime(DateTime.Now) + ")";
-                sql = fildElement + fildValue;
+                fieldValues = fieldValues + "0," + Common.GetPhoneTime(DateTime.Now) + "," + Common.GetPhoneTime(DateTime.Now) + ")";
+                sql = fieldNames + fieldValues;
                 if (Util.ExecuteNoneQuery(this.addressBookConn, sql) > 0)
                 {
                     // Reads ABPerson's AUTOINCREMENT counter, which holds the id of the row just
@@ -590,25 +586,25 @@ namespace PriviZo.Functions.WebBackup
                                 {
                                     continue;
                                 }
-                                string lable = pro.LabelKey;
+                                string label = pro.LabelKey;
                                 // A property without a label key is stored under the fixed "other"
                                 // label.
-                                if (string.IsNullOrEmpty(lable))
+                                if (string.IsNullOrEmpty(label))
                                 {
-                                    lable = "_$!<Other>!$_";
+                                    label = "_$!<Other>!$_";
                                 }
                                 // Looks up the label's ROWID and adds the label first if it does
-                                // not exist yet. If adding the label fails, lablevalue stays -1
+                                // not exist yet. If adding the label fails, labelValue stays -1
                                 // and the row is still written with it.
-                                int lablevalue = Util.ExecuteAndGetId(this.addressBookConn, "select ROWID from ABMultiValueLabel where value = '" + Util.ReplaceSQL(lable) + "'");
-                                if (lablevalue == -1)
+                                int labelValue = Util.ExecuteAndGetId(this.addressBookConn, "select ROWID from ABMultiValueLabel where value = '" + Util.ReplaceSQL(label) + "'");
+                                if (labelValue == -1)
                                 {
-                                    if (Util.ExecuteNoneQuery(this.addressBookConn, "Insert into ABMultiValueLabel Values('" + Util.ReplaceSQL(lable) + "')") > 0)
+                                    if (Util.ExecuteNoneQuery(this.addressBookConn, "Insert into ABMultiValueLabel Values('" + Util.ReplaceSQL(label) + "')") > 0)
                                     {
-                                        lablevalue = Util.ExecuteAndGetId(this.addressBookConn, "select ROWID from ABMultiValueLabel where value = '" + Util.ReplaceSQL(lable) + "'");
+                                        labelValue = Util.ExecuteAndGetId(this.addressBookConn, "select ROWID from ABMultiValueLabel where value = '" + Util.ReplaceSQL(label) + "'");
                                     }
                                 }
-                                pro.Label = lablevalue;
+                                pro.Label = labelValue;
                                 // Identifiers count per person and per property type. With no
                                 // rows, MAX gives NULL, which reads as -1 and becomes 0. With
                                 // existing 0 and 1, the next is 2.
@@ -626,7 +622,7 @@ namespace PriviZo.Functions.WebBackup
                                 multiValueSql = multiValueSql + elementID + ",";
                                 multiValueSql = multiValueSql + (int)pro.Property + ",";
                                 multiValueSql = multiValueSql + identifier + ",";
-                                multiValueSql = multiValueSql + lablevalue + ",";
+                                multiValueSql = multiValueSql + labelValue + ",";
                                 if (pro.Property == PropertyTypes.Birthday)
                                 {
                                     try
@@ -654,10 +650,10 @@ namespace PriviZo.Functions.WebBackup
                                 {
                                     // MAX(UID) is taken as the UID of the row just inserted, and
                                     // the entries and last-four rows below are keyed on it.
-                                    int muitID = Util.ExecuteAndGetId(this.addressBookConn, "SELECT MAX(UID) FROM ABMultiValue");
-                                    if (muitID != -1)
+                                    int multiValueId = Util.ExecuteAndGetId(this.addressBookConn, "SELECT MAX(UID) FROM ABMultiValue");
+                                    if (multiValueId != -1)
                                     {
-                                        pro.UID = muitID;
+                                        pro.UID = multiValueId;
                                         //if im
                                         if (pro.Property == PropertyTypes.IM)
                                         {
@@ -667,7 +663,7 @@ namespace PriviZo.Functions.WebBackup
                                             if (imdto != null)
                                             {
                                                 string service = imdto.Service;
-                                                string usernamename = imdto.Username;
+                                                string username = imdto.Username;
                                                 if (!string.IsNullOrEmpty(service))
                                                 {
                                                     // Each entry key is looked up by name and added when
@@ -682,10 +678,10 @@ namespace PriviZo.Functions.WebBackup
                                                             keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "service" + "'");
                                                         }
                                                     }
-                                                    sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(service) + "')";
+                                                    sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(service) + "')";
                                                     Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                                 }
-                                                if (!string.IsNullOrEmpty(usernamename))
+                                                if (!string.IsNullOrEmpty(username))
                                                 {
                                                     int keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "username" + "'");
                                                     if (keyvalue == -1)
@@ -695,7 +691,7 @@ namespace PriviZo.Functions.WebBackup
                                                             keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "username" + "'");
                                                         }
                                                     }
-                                                    sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(usernamename) + "')";
+                                                    sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(username) + "')";
                                                     Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                                 }
                                             }
@@ -716,7 +712,7 @@ namespace PriviZo.Functions.WebBackup
                                                         keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "Street" + "'");
                                                     }
                                                 }
-                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.Street) + "')";
+                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.Street) + "')";
                                                 Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                             }
                                             if (!string.IsNullOrEmpty(addressdto.City))
@@ -729,7 +725,7 @@ namespace PriviZo.Functions.WebBackup
                                                         keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "City" + "'");
                                                     }
                                                 }
-                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.City) + "')";
+                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.City) + "')";
                                                 Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                             }
                                             if (!string.IsNullOrEmpty(addressdto.Zip))
@@ -742,7 +738,7 @@ namespace PriviZo.Functions.WebBackup
                                                         keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "ZIP" + "'");
                                                     }
                                                 }
-                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.Zip) + "')";
+                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.Zip) + "')";
                                                 Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                             }
 
@@ -756,7 +752,7 @@ namespace PriviZo.Functions.WebBackup
                                                         keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "State" + "'");
                                                     }
                                                 }
-                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.State) + "')";
+                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.State) + "')";
                                                 Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                             }
                                             if (!string.IsNullOrEmpty(addressdto.CountryCode))
@@ -769,7 +765,7 @@ namespace PriviZo.Functions.WebBackup
                                                         keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "CountryCode" + "'");
                                                     }
                                                 }
-                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.CountryCode) + "')";
+                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.CountryCode) + "')";
                                                 Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                             }
                                             if (!string.IsNullOrEmpty(addressdto.Country))
@@ -782,7 +778,7 @@ namespace PriviZo.Functions.WebBackup
                                                         keyvalue = Util.ExecuteAndGetId(this.addressBookConn, "Select ROWID From ABMultiValueEntryKey Where value ='" + "Country" + "'");
                                                     }
                                                 }
-                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + muitID + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.Country) + "')";
+                                                sql = "INSERT INTO ABMultiValueEntry VALUES(" + multiValueId + "," + keyvalue + ",'" + Util.ReplaceSQL(addressdto.Country) + "')";
                                                 Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                             }
                                         }
@@ -794,7 +790,7 @@ namespace PriviZo.Functions.WebBackup
                                             // numbers keep their last four characters. Example:
                                             // "13800138000" gives "8000", and "1234" stays "1234".
                                             string lastFour = phoneobj.Length < 5 ? phoneobj : phoneobj.Substring(phoneobj.Length - 4, 4);
-                                            sql = "INSERT INTO ABPhoneLastFour VALUES(" + muitID + ",'" + Util.ReplaceSQL(lastFour) + "')";
+                                            sql = "INSERT INTO ABPhoneLastFour VALUES(" + multiValueId + ",'" + Util.ReplaceSQL(lastFour) + "')";
                                             Util.ExecuteNoneQuery(this.addressBookConn, sql);
                                         }
                                     }
@@ -996,7 +992,7 @@ namespace PriviZo.Functions.WebBackup
         /// <summary>
         /// True when the query returns at least one row.
         /// </summary>
-        public bool ChackHasData(string sql)
+        public bool CheckHasData(string sql)
         {
             bool result = false;
             SQLiteCommand dbCmd = new SQLiteCommand(sql, this.addressBookConn);
