@@ -76,11 +76,10 @@ namespace PriviZo.Functions.WebBackup
 
             try
             {
-                string Message = "";
                 // Any failure while reading is swallowed, and an empty list is returned.
                 DataTable dt = Util.ExecuteQuery(calendarConn, sql);
 
-                if (string.IsNullOrEmpty(Message) && dt != null && dt.Rows.Count > 0)
+                if (dt != null && dt.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
@@ -218,29 +217,25 @@ namespace PriviZo.Functions.WebBackup
         {
             try
             {
-                string Message = "";
                 string sql = string.Format("Select * from [Alarm] Where entity_id = {0}", eEntity.ID);
 
                 DataTable dt = Util.ExecuteQuery(calendarConn, sql);
 
-                if (Message.Length == 0)
+                if (dt != null && dt.Rows.Count > 0)
                 {
-                    if (dt != null && dt.Rows.Count > 0)
-                    {
-                        // The first alarm row gives AlertBefore and the second, if present, gives
-                        // ReAlertBefore. Any further rows are ignored.
-                        eEntity.Alert = true;
-                        eEntity.AlertBefore = Util.GetValue<int>(dt.Rows[0]["trigger_interval"], 0);
+                    // The first alarm row gives AlertBefore and the second, if present, gives
+                    // ReAlertBefore. Any further rows are ignored.
+                    eEntity.Alert = true;
+                    eEntity.AlertBefore = Util.GetValue<int>(dt.Rows[0]["trigger_interval"], 0);
 
-                        if (dt.Rows.Count > 1)
-                        {
-                            eEntity.ReAlertBefore = Util.GetValue<int>(dt.Rows[1]["trigger_interval"], 0);
-                        }
-                    }
-                    else
+                    if (dt.Rows.Count > 1)
                     {
-                        eEntity.Alert = false;
+                        eEntity.ReAlertBefore = Util.GetValue<int>(dt.Rows[1]["trigger_interval"], 0);
                     }
+                }
+                else
+                {
+                    eEntity.Alert = false;
                 }
             }
             catch
@@ -270,11 +265,11 @@ namespace PriviZo.Functions.WebBackup
                     // All-day events are stored with the "_float" zone and a 00:00 base. Timed
                     // events are stored with a fixed zone and a 08:00 base, so the two kinds
                     // differ by eight hours when converted.
-                    sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9})", PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Name), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Location), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
+                    sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9})", PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Name), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Location), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
                 }
                 else if (iPhoneVersion < 400)
                 {
-                    sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date,organizer_id,organizer_is_self,status,external_status) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0)", PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Name), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Location), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
+                    sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date,organizer_id,organizer_is_self,status,external_status) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0)", PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Name), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Location), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
                 }
                 else
                 {
@@ -282,7 +277,7 @@ namespace PriviZo.Functions.WebBackup
                     // unique_identifier from a new Guid.
                     sql = string.Format(@"Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date,organizer_id,organizer_is_self,status,self_attendee_id,sequence_num,birthday_id,hidden,
                                         organizer_external_id,availability,privacy_level,url,last_modified,modified_properties,external_tracking_status,external_id,external_mod_tag,unique_identifier,external_schedule_id,external_rep,response_comment) 
-                                        Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0,0,-1,0,null,0,0,null,{10},0,0,null,null,'{11}',null,null,null)", PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Name), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Location), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate, PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now), Guid.NewGuid());
+                                        Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0,0,-1,0,null,0,0,null,{10},0,0,null,null,'{11}',null,null,null)", PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Name), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Location), PriviZo.SDK.Utility.SQLiteClass.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate, PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now), Guid.NewGuid());
                 }
 
                 PriviZo.SDK.Utility.SQLiteClass.ExecuteNoneQuery(sql, calendarConn, null, null, ref Message);
@@ -484,22 +479,20 @@ namespace PriviZo.Functions.WebBackup
 
         private bool DeleteRepeat(int eventID)
         {
-            string Message = "";
             string sql = "Delete From [OccurrenceCache] Where event_id = {0}";
 
             Util.ExecuteNoneQuery(calendarConn, string.Format(sql, eventID));
 
-            return string.IsNullOrEmpty(Message);
+            return true;
         }
 
         private bool DeleteAlert(int eventID)
         {
-            string Message = "";
             string sql = "Delete From [Alarm] Where entity_id = {0}";
 
             Util.ExecuteNoneQuery(calendarConn, string.Format(sql, eventID));
 
-            return string.IsNullOrEmpty(Message);
+            return true;
         }
 
         /// <summary>
@@ -612,7 +605,7 @@ namespace PriviZo.Functions.WebBackup
                                 }
 
                                 // The result is a comma-separated list of yyyy-MM-dd dates, for
-                                // example "2012-03-05,2012-03-12". ImporttoEvemtExceptionDate
+                                // example "2012-03-05,2012-03-12". ImportEventExceptionDate
                                 // splits this format back apart.
                                 string tempDate = string.Empty;
                                 foreach (string str in lstDate)
@@ -727,21 +720,21 @@ namespace PriviZo.Functions.WebBackup
 
                                     eEntity.CalendarID = id;
 
-                                    if (!CheckEventExsit(lstEventEntity, eEntity))
+                                    if (!CheckEventExists(lstEventEntity, eEntity))
                                     {
                                         if (iPhoneVersion < 200)
                                         {
-                                            sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9})", Util.ReplaceSQL(eEntity.Name), Util.ReplaceSQL(eEntity.Location), Util.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
+                                            sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9})", Util.ReplaceSQL(eEntity.Name), Util.ReplaceSQL(eEntity.Location), Util.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
                                         }
                                         else if (iPhoneVersion < 400)
                                         {
-                                            sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date,organizer_id,organizer_is_self,status,external_status) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0)", Util.ReplaceSQL(eEntity.Name), Util.ReplaceSQL(eEntity.Location), Util.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
+                                            sql = string.Format("Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date,organizer_id,organizer_is_self,status,external_status) Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0)", Util.ReplaceSQL(eEntity.Name), Util.ReplaceSQL(eEntity.Location), Util.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate);
                                         }
                                         else
                                         {
                                             sql = string.Format(@"Insert Into [Event](summary,location,description,start_date,start_tz,end_date,all_day,calendar_id,orig_event_id,orig_start_date,organizer_id,organizer_is_self,status,self_attendee_id,sequence_num,birthday_id,hidden,
                                         organizer_external_id,availability,privacy_level,url,last_modified,modified_properties,external_tracking_status,external_id,external_mod_tag,unique_identifier,external_schedule_id,external_rep,response_comment) 
-                                        Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0,0,-1,0,null,0,0,null,{10},0,0,null,null,'{11}',null,null,null)", Util.ReplaceSQL(eEntity.Name), Util.ReplaceSQL(eEntity.Location), Util.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 00:00")) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate, PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now), Guid.NewGuid());
+                                        Values('{0}','{1}','{2}',{3},'{4}',{5},{6},{7},{8},{9},0,0,0,0,0,-1,0,null,0,0,null,{10},0,0,null,null,'{11}',null,null,null)", Util.ReplaceSQL(eEntity.Name), Util.ReplaceSQL(eEntity.Location), Util.ReplaceSQL(eEntity.Description), eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.Start, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? "_float" : "Asia/Shanghai", eEntity.IsAllDay ? PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse(DateTimeFrom2001)) : PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.End, DateTime.Parse("2001-01-01 08:00")), eEntity.IsAllDay ? 1 : 0, eEntity.CalendarID, eEntity.OrigEventID, eEntity.OrigStartDate, PriviZo.SDK.Utility.Common.GetPhoneTime(DateTime.Now), Guid.NewGuid());
                                         }
 
                                         Util.ExecuteNoneQuery(calendarConn, sql, tran);
@@ -764,7 +757,7 @@ namespace PriviZo.Functions.WebBackup
                                                 {
                                                     if (iPhoneVersion < 400)
                                                     {
-                                                        endDate = PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.EndRepeatDate, DateTime.Parse("2001-01-01 00:00"));
+                                                        endDate = PriviZo.SDK.Utility.Common.GetPhoneTime(eEntity.EndRepeatDate, DateTime.Parse(DateTimeFrom2001));
                                                     }
                                                     else
                                                     {
@@ -792,7 +785,7 @@ namespace PriviZo.Functions.WebBackup
                                             // Exception dates are applied after the occurrence
                                             // cache is built, because applying them deletes the
                                             // matching cache rows.
-                                            ImporttoEvemtExceptionDate(eEntity);
+                                            ImportEventExceptionDate(eEntity);
                                         }
                                     }
                                 }
@@ -812,7 +805,7 @@ namespace PriviZo.Functions.WebBackup
             }
         }
 
-        private void ImporttoEvemtExceptionDate(CalendarEventEntity eEntity)
+        private void ImportEventExceptionDate(CalendarEventEntity eEntity)
         {
             // This is the event's time of day. It is added back to each yyyy-MM-dd exception date
             // so the result matches the occurrence's exact start.
@@ -886,7 +879,7 @@ namespace PriviZo.Functions.WebBackup
         public List<CalendarEntity> ExportCalendarList(DateTime start, DateTime end, string key, CalendarSyncCallback callback)
         {
             List<CalendarEntity> result = new List<CalendarEntity>();
-            Dictionary<int, CalendarEntity> Calendars = new Dictionary<int, CalendarEntity>();
+            Dictionary<int, CalendarEntity> calendars = new Dictionary<int, CalendarEntity>();
             DateTime tempDate;
 
             if (start < end)
@@ -941,11 +934,11 @@ namespace PriviZo.Functions.WebBackup
                     // first row and defaults to "Default" when the join finds no calendar.
                     int cID = Util.GetValue<int>(dr["calendar_id"], -1);
 
-                    if (!Calendars.ContainsKey(cID))
+                    if (!calendars.ContainsKey(cID))
                     {
-                        Calendars.Add(cID, new CalendarEntity());
-                        Calendars[cID].ID = cID;
-                        Calendars[cID].Title = Util.GetValue<string>(dr["title"], "Default");
+                        calendars.Add(cID, new CalendarEntity());
+                        calendars[cID].ID = cID;
+                        calendars[cID].Title = Util.GetValue<string>(dr["title"], "Default");
                     }
 
                     CalendarEventEntity eEntity = new CalendarEventEntity();
@@ -969,11 +962,11 @@ namespace PriviZo.Functions.WebBackup
                     SelectRepeat(eEntity);
                     SelectAlert(eEntity);
 
-                    Calendars[cID].EventList.Add(eEntity);
+                    calendars[cID].EventList.Add(eEntity);
                 }
             }
 
-            foreach (CalendarEntity cEntity in Calendars.Values)
+            foreach (CalendarEntity cEntity in calendars.Values)
             {
                 result.Add(cEntity);
             }
@@ -985,7 +978,7 @@ namespace PriviZo.Functions.WebBackup
         /// Two events are treated as the same when every listed field matches, including calendar
         /// and time zone. Exception dates and the repeat detail fields are not compared.
         /// </summary>
-        private bool CheckEventExsit(List<CalendarEventEntity> lstEntity, CalendarEventEntity eEntity)
+        private bool CheckEventExists(List<CalendarEventEntity> lstEntity, CalendarEventEntity eEntity)
         {
             bool result = false;
 
