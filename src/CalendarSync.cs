@@ -371,7 +371,7 @@ namespace PriviZo.Functions.WebBackup
                             dr["orgeventid"] = eve.OrigEventID; // 原始事件id
                             // An event counts as an exception only when its exception date string
                             // is non-empty.
-                            dr["isExcept"] = eve.ExceptionDate == string.Empty ? false : true; // 是否为取消的事件 是为1 否则为0
+                            dr["isExcept"] = eve.ExceptionDate != string.Empty; // 是否为取消的事件 是为1 否则为0
                             dr["exdate"] = eve.ExceptionDate; // 取消日期分割以|
 
                             ev.Rows.Add(dr);
@@ -396,8 +396,7 @@ namespace PriviZo.Functions.WebBackup
         {
             if (File.Exists(calendardat))
             {
-                DataSet ds = new DataSet("CalendarInfo");
-                ds = Common.Deserialize<DataSet>(calendardat);
+                DataSet ds = Common.Deserialize<DataSet>(calendardat);
                 if (ds != null && ds.Tables.Count > 0)
                 {
                     DataTable calendar = ds.Tables["calendar"];
@@ -448,11 +447,11 @@ namespace PriviZo.Functions.WebBackup
                                         // An empty repeat end date means the event repeats
                                         // forever, except that an event with repeat type 0 is
                                         // reset to not repeat.
-                                        eve.RepeatForever = Common.DBConvertTo<DateTime>(row1["repeatend"], DateTime.MinValue) == DateTime.MinValue ? true : false;
+                                        eve.RepeatForever = Common.DBConvertTo<DateTime>(row1["repeatend"], DateTime.MinValue) == DateTime.MinValue;
                                         eve.EndRepeatDate = Common.DBConvertTo<DateTime>(row1["repeatend"], DateTime.MinValue);
                                         eve.ExceptionDate = Common.DBConvertTo<string>(row1["exdate"], string.Empty);
 
-                                        if ((int)eve.Repeat == 0)
+                                        if (eve.Repeat == RepeatTypes.None)
                                         {
                                             eve.RepeatForever = false;
                                         }

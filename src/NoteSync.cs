@@ -381,8 +381,8 @@ namespace PriviZo.Functions.WebBackup
                                         lstPar.Add(parameter_2);
 
                                         sql = "select data from [note_bodies]";
-                                        string errmsg = string.Empty; ;
-                                        DataTable noteBodyDT = SQLiteClass.ExecuteSQL(sql, conn, ref errmsg) as DataTable;
+                                        string errmsg = string.Empty;
+                                        DataTable noteBodyDT = SQLiteClass.ExecuteSQL(sql, conn, ref errmsg);
 
                                         foreach (DataRow dr in tableResult.Rows)
                                         {

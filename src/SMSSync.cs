@@ -474,9 +474,7 @@ namespace PriviZo.Functions.WebBackup
                                         // The column is renamed so its name matches the message
                                         // table field used by the insert.
                                         mydt.Columns["phonenumber"].ColumnName = "address";
-                                        String fields = String.Empty;
-
-                                        fields = "address,date,text,flags,replace,svc_center";
+                                        String fields = "address,date,text,flags,replace,svc_center";
 
                                         SQLiteOperator.CheckField(0, mydt, "replace", typeof(Int64));
 
@@ -1050,7 +1048,7 @@ namespace PriviZo.Functions.WebBackup
                             // collected so they can be merged into one conversation.
                             foreach (String adrs in dic[key].AddressList)
                             {
-                                tempKey += (tempKey.Length == 0 ? "" : ",") + Common2.PhoneNumberFormat(adrs, true); ;
+                                tempKey += (tempKey.Length == 0 ? "" : ",") + Common2.PhoneNumberFormat(adrs, true);
                             }
                             if (!AddressDic.ContainsKey(tempKey))
                             {
@@ -1098,9 +1096,7 @@ namespace PriviZo.Functions.WebBackup
                 #endregion
                 // All group rows and message group_id updates go in one transaction; any exception
                 // rolls back the whole rebuild.
-                SQLiteTransaction tr = null;
-
-                tr = smsConn.BeginTransaction();
+                SQLiteTransaction tr = smsConn.BeginTransaction();
                 try
                 {
                     foreach (String key in dic.Keys)

@@ -55,7 +55,6 @@ namespace PriviZo.Functions.WebBackup
                 zipper.Password = password;
                 zipper.CreateEmptyDirectories = true;
                 zipper.CreateZip(zipfile, sourceDirectory, true, "");
-                zipper = null;
                 return true;
             }
             catch (Exception)
