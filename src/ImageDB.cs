@@ -114,7 +114,7 @@ namespace PriviZo.Functions.WebBackup
         /// 查询缩略图，不兼容iPhone4
         /// </summary>
         [Obsolete("由于不兼容iPhone4 获取,暂时废弃2010年8月27日18:18:33")]
-        private const string SetectPersonThumbPhotoSql4x =
+        private const string SelectPersonThumbPhotoSql4x =
               @"SELECT 
                                                       [data] 
                                                     FROM 
@@ -339,7 +339,7 @@ namespace PriviZo.Functions.WebBackup
 
         public bool CreateImageDB(SQLiteConnection conn, string iphoneVersion)
         {
-            bool cflag = false;
+            bool created = false;
             if (!string.IsNullOrEmpty(iphoneVersion))
             {
                 // Matching uses the major version, the number before the first dot, so "10.0"
@@ -349,23 +349,23 @@ namespace PriviZo.Functions.WebBackup
                 int.TryParse(iphoneVersion.Split('.')[0], out major);
                 if (major == 1)
                 {
-                    cflag = CreateImageDB_For_1X(conn);
+                    created = CreateImageDB_For_1X(conn);
                 }
                 else if (major == 2)
                 {
-                    cflag = CreateImageDB_For_2X(conn);
+                    created = CreateImageDB_For_2X(conn);
                 }
                 else if (major == 3)
                 {
                     // 3.x reuses the 2.x script because both use the same single ABImage table.
-                    cflag = CreateImageDB_For_3X(conn);
+                    created = CreateImageDB_For_3X(conn);
                 }
                 else if (major >= 4)
                 {
-                    cflag = CreateImageDB_For_4x(conn);
+                    created = CreateImageDB_For_4x(conn);
                 }
             }
-            return cflag;
+            return created;
         }
         /// <summary>
         /// 创建iOS1.x版本的ImageDB
@@ -477,7 +477,7 @@ namespace PriviZo.Functions.WebBackup
         /// <returns></returns>
         public Photo GetPhoto(int record_id, PhotoFormats type, SQLiteConnection conn)
         {
-            bool flag;
+            bool isIos4;
             if (conn == null)
             {
                 conn = ImgConn;
@@ -485,11 +485,11 @@ namespace PriviZo.Functions.WebBackup
                 // VersionNumber 400 and above selects the 4.x tables.
                 if (ndMobile.VersionNumber < 400)
                 {
-                    flag = false;
+                    isIos4 = false;
                 }
                 else
                 {
-                    flag = true;//4x头像处理
+                    isIos4 = true;//4x头像处理
                 }
             }
             else
@@ -497,7 +497,7 @@ namespace PriviZo.Functions.WebBackup
                 // With an explicit connection, the schema is decided by the file itself: the 4.x
                 // layout is assumed only if a table named ABThumbnailImage exists. Any query error
                 // makes CheckHasData return false, so the pre-4.x ABImage path is taken.
-                flag = CheckHasData(Isios4ImageDBSql, conn);
+                isIos4 = CheckHasData(Isios4ImageDBSql, conn);
             }
             // The state is set back to Free only on the normal return path. If a reader or Bitmap
             // throws, State stays Locked.
@@ -505,7 +505,7 @@ namespace PriviZo.Functions.WebBackup
 
 
             Photo rel = null;
-            if (!flag)
+            if (!isIos4)
             {
 
                 // Medium and thumbnail reads rely on the SQL falling back from format 1 to format
@@ -885,14 +885,14 @@ namespace PriviZo.Functions.WebBackup
 
         DataTable ExecuteDataTable(SQLiteConnection conn, string sql)
         {
-            SQLiteDataAdapter dt = null;
+            SQLiteDataAdapter adapter = null;
             DataTable rel = new DataTable();
 
             try
             {
-                dt = new SQLiteDataAdapter(sql, conn);
+                adapter = new SQLiteDataAdapter(sql, conn);
 
-                dt.Fill(rel);
+                adapter.Fill(rel);
             }
             catch
             {
@@ -901,9 +901,9 @@ namespace PriviZo.Functions.WebBackup
             }
             finally
             {
-                if (dt != null)
+                if (adapter != null)
                 {
-                    dt.Dispose();
+                    adapter.Dispose();
                 }
             }
             return rel;

@@ -122,10 +122,10 @@ namespace PriviZo.Functions.WebBackup
                         // and the row is left unchanged.
                         Int32 start = recipientstr.IndexOf("<string>");
                         Int32 last = recipientstr.IndexOf("</string>");
-                        Int32 lenth = last - start - "<string>".Length;
-                        if (lenth > 0)
+                        Int32 length = last - start - "<string>".Length;
+                        if (length > 0)
                         {
-                            String recipients = recipientstr.Substring(start + "<string>".Length, lenth);
+                            String recipients = recipientstr.Substring(start + "<string>".Length, length);
                             SQLiteClass.ExecuteNoneQuery(String.Format(sql, rowid), smsConn, new SQLiteParameter[] { new SQLiteParameter("@address", recipients) }, tr, ref err);
                         }
                     }
@@ -235,9 +235,9 @@ namespace PriviZo.Functions.WebBackup
                         String sql = String.Empty;
                         //处理群发短信
                         String err = String.Empty;
-                        Boolean hasGroupTalbe = SQLiteClass.CheckHasData("SELECT tbl_name FROM [sqlite_master] WHERE type = 'table' AND tbl_name = 'msg_group' ;", smsConn, ref err);
+                        Boolean hasGroupTable = SQLiteClass.CheckHasData("SELECT tbl_name FROM [sqlite_master] WHERE type = 'table' AND tbl_name = 'msg_group' ;", smsConn, ref err);
                         Boolean mmsPiece = SQLiteClass.CheckHasData("SELECT tbl_name FROM [sqlite_master] WHERE type = 'table' AND tbl_name = 'msg_pieces' ;", smsConn, ref err);
-                        if (hasGroupTalbe)
+                        if (hasGroupTable)
                         {
                             // Sorting by isSendGroupMsg, group_id and text puts the per-recipient
                             // copies of one group send next to each other. Non-group rows come
@@ -286,7 +286,7 @@ namespace PriviZo.Functions.WebBackup
                             Int32 flag = 1;
                             String preTel = String.Empty;
                             String preText = String.Empty;
-                            DateTime m_date = System.DateTime.Now;
+                            DateTime preDate = System.DateTime.Now;
                             foreach (DataRow row in mydt.Rows)
                             {
                                 DataRow datarow = dt.NewRow();
@@ -317,7 +317,7 @@ namespace PriviZo.Functions.WebBackup
                                         datarow["rowid"] = id;
                                         datarow["phonenumber"] = preTel;
                                         datarow["flags"] = flag;
-                                        datarow["date"] = m_date;
+                                        datarow["date"] = preDate;
                                         datarow["text"] = preText;
 
                                         dt.Rows.Add(datarow);
@@ -327,7 +327,7 @@ namespace PriviZo.Functions.WebBackup
                                         ++id;
                                     }
                                     flag = curFlag;
-                                    m_date = currDate;
+                                    preDate = currDate;
                                     preText = curContent;
                                 }
                                 else
@@ -361,7 +361,7 @@ namespace PriviZo.Functions.WebBackup
                                 mydr["rowid"] = id;
                                 mydr["phonenumber"] = preTel;
                                 mydr["flags"] = flag;
-                                mydr["date"] = m_date;
+                                mydr["date"] = preDate;
                                 mydr["text"] = preText;
 
                                 dt.Rows.Add(mydr);
@@ -430,11 +430,11 @@ namespace PriviZo.Functions.WebBackup
                                 dr["flags"] = ConvertSmsStatusByType(Util.GetValue<Int32>(dr["flags"], 0));
                             }
 
-                            String m_lastTel = string.Empty;
-                            int m_lastFlag = 2;
+                            String lastTel = string.Empty;
+                            int lastFlag = 2;
                             // This pass walks each number newest first. The newest row's flag is
                             // remembered, and older rows with flag 0 are turned into 2 unless that
-                            // newest row is itself 0. m_lastFlag changes only when the number
+                            // newest row is itself 0. lastFlag changes only when the number
                             // changes. Example for one number, newest to oldest, flags 2,0,0: the
                             // result is 2,2,2. With 0,0,2 the rows are left as they are.
                             foreach (DataRow dr in mydt.Select("", " phonenumber ASC,date DESC "))
@@ -442,14 +442,14 @@ namespace PriviZo.Functions.WebBackup
                                 String tel = Util.GetValue<String>(dr["phonenumber"], String.Empty);
                                 int msgFlag = Util.GetValue<int>(dr["flags"], 2);
 
-                                if (m_lastTel != tel)
+                                if (lastTel != tel)
                                 {
-                                    m_lastTel = tel;
-                                    m_lastFlag = Util.GetValue<int>(dr["flags"], 2);
+                                    lastTel = tel;
+                                    lastFlag = Util.GetValue<int>(dr["flags"], 2);
                                 }
                                 else
                                 {
-                                    if (msgFlag == 0 && m_lastFlag != 0)
+                                    if (msgFlag == 0 && lastFlag != 0)
                                     {
                                         dr["flags"] = 2;
                                     }

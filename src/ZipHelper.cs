@@ -96,9 +96,9 @@ namespace PriviZo.Functions.WebBackup
         public static int unzip(string zipFile, string zipItem, string unzipTo, string password, ZipProgressReport progressCallback, ZipProgressReport itemProgressCallback)
         {
             int code = 1;
-            long x = 0;
+            long current = 0;
             bool cancel = false;
-            bool isExtraceAll = string.IsNullOrEmpty(zipItem);
+            bool isExtractAll = string.IsNullOrEmpty(zipItem);
             // Leaves exactly one trailing backslash, for example "C:\out\\" becomes "C:\out\".
             // This lets entry names be appended directly and keeps "C:\out2" from passing the
             // prefix check for "C:\out".
@@ -152,7 +152,7 @@ namespace PriviZo.Functions.WebBackup
                             if (!Directory.Exists(directoryName))
                                 Directory.CreateDirectory(directoryName);
 
-                            if(!isExtraceAll)
+                            if(!isExtractAll)
                             {
                                 // Matches the file name only, ignoring its folder and letter case.
                                 // The first match ends the loop below.
@@ -165,7 +165,7 @@ namespace PriviZo.Functions.WebBackup
                             try
                             {
                                 bool itemCancel = false;
-                                long itemX = 0;
+                                long itemCurrent = 0;
                                 using (FileStream fw = File.Create(filePath))
                                 {
                                     int size = 2048;
@@ -179,16 +179,16 @@ namespace PriviZo.Functions.WebBackup
 
                                             if (progressCallback != null)
                                             {
-                                                x += size;
-                                                progressCallback(total, x, theEntry.Name, ref cancel);
+                                                current += size;
+                                                progressCallback(total, current, theEntry.Name, ref cancel);
 
                                                 if (cancel)
                                                     break;
                                             }
                                             if (itemProgressCallback != null)
                                             {
-                                                itemX += size;
-                                                itemProgressCallback(theEntry.Size, itemX, theEntry.Name, ref itemCancel);
+                                                itemCurrent += size;
+                                                itemProgressCallback(theEntry.Size, itemCurrent, theEntry.Name, ref itemCancel);
 
                                                 // An item cancel stops only this entry. Its partial
                                                 // file is kept and the next entry follows.
@@ -212,7 +212,7 @@ namespace PriviZo.Functions.WebBackup
                             }
                         }
 
-                        if (!isExtraceAll && fileName != string.Empty)
+                        if (!isExtractAll && fileName != string.Empty)
                             break;
 
                         // A full cancel stops at once and leaves already written files in place.
