@@ -72,14 +72,14 @@ namespace PriviZo.Functions.WebBackup
         /// <summary>
         /// 将SQLite数据库call表中的flags转换为通话类型
         /// </summary>
-        /// <param name="type"></param>
-        /// <param name="minutes"></param>
+        /// <param name="flags"></param>
+        /// <param name="duration"></param>
         /// <returns></returns>
-        private int ConvertFlagToCallType(int type,long minutes) { 
+        private int ConvertFlagToCallType(int flags,long duration) { 
             int calltype = 1;
-            if (type == 5)
+            if (flags == 5)
             {
-                if (minutes == 0) {
+                if (duration == 0) {
                     calltype = 2;
                 }
                 else {
@@ -87,9 +87,9 @@ namespace PriviZo.Functions.WebBackup
                 }
             }
 
-            if (type == 4)
+            if (flags == 4)
             {
-                if (minutes == 0) {
+                if (duration == 0) {
                     calltype = 4;
                 }
                 else {
