@@ -3,7 +3,7 @@ namespace PriviZo.Functions.WebBackup
     /// <summary>
     /// 联系人标签类型
     /// </summary>
-    public class LableKeyType
+    public class LabelKeyType
     {
 
         /// <summary>
