@@ -600,10 +600,7 @@ namespace PriviZo.Functions.WebBackup
 
             while ((bytesRead = reader.GetBytes(columnIndex, fieldOffset, buffer, 0, buffer.Length)) > 0)
             {
-                byte[] actual = new byte[bytesRead];
-                Buffer.BlockCopy(buffer, 0, actual, 0, (int)bytesRead);
-
-                stream.Write(actual, 0, actual.Length);
+                stream.Write(buffer, 0, (int)bytesRead);
                 fieldOffset += bytesRead;
             }
             // The stream is returned at its start, where the Bitmap built from it reads, and is not

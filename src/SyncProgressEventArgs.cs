@@ -5,7 +5,7 @@ namespace PriviZo.Functions.WebBackup
     /// </summary>
     public class SyncProgressEventArgs : System.ComponentModel.CancelEventArgs
     {
-        #region memter
+        #region member
         private int step;
         private int total;
         private string text;
