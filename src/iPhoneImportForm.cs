@@ -41,12 +41,12 @@ namespace PriviZo.Functions.WebBackup
             ndMobile.ConnectEvent += new iPhoneConnectEventHandler(iPhoneConnectedEvent);
 
             ndSync = new SyncManager(resource);
-            ndSync.SyncSubProgress -= new EventHandler<SyncProgressEventArgs>(ExportSubProgress);
-            ndSync.SyncSubProgress += new EventHandler<SyncProgressEventArgs>(ExportSubProgress);
-            ndSync.SyncMainProgress -= new EventHandler<SyncProgressEventArgs>(ExportMainProgress);
-            ndSync.SyncMainProgress += new EventHandler<SyncProgressEventArgs>(ExportMainProgress);
-            ndSync.SyncMainCompleted -= new EventHandler<SyncCompletedEventArgs>(ExportCompleted);
-            ndSync.SyncMainCompleted += new EventHandler<SyncCompletedEventArgs>(ExportCompleted);
+            ndSync.SyncSubProgress -= new EventHandler<SyncProgressEventArgs>(ImportSubProgress);
+            ndSync.SyncSubProgress += new EventHandler<SyncProgressEventArgs>(ImportSubProgress);
+            ndSync.SyncMainProgress -= new EventHandler<SyncProgressEventArgs>(ImportMainProgress);
+            ndSync.SyncMainProgress += new EventHandler<SyncProgressEventArgs>(ImportMainProgress);
+            ndSync.SyncMainCompleted -= new EventHandler<SyncCompletedEventArgs>(ImportCompleted);
+            ndSync.SyncMainCompleted += new EventHandler<SyncCompletedEventArgs>(ImportCompleted);
 
             if (ndMobile != null && ndMobile.IsConnected)
                 pic_iPhone1.Image = Resources.connected;
@@ -85,7 +85,7 @@ namespace PriviZo.Functions.WebBackup
         /// <summary>
         /// While the import runs, closing the window only stops it, as Cancel does, and the form
         /// closes once InitSyncManager returns. Otherwise a cancel from step 1 sets DialogResult
-        /// to Cancel, so the extracted folder is removed here. After an import, ExportCompleted
+        /// to Cancel, so the extracted folder is removed here. After an import, ImportCompleted
         /// removes it. Delete errors are ignored, so they never keep the form open.
         /// </summary>
         private void iPhoneImportForm_FormClosing(object sender, FormClosingEventArgs e)
@@ -247,7 +247,7 @@ namespace PriviZo.Functions.WebBackup
         /// Interrupt and Cancel.
         /// </summary>
         private bool isCancel = false;
-        private void ExportSubProgress(object sender, SyncProgressEventArgs args)
+        private void ImportSubProgress(object sender, SyncProgressEventArgs args)
         {
             if (isCancel)
             {
@@ -267,7 +267,7 @@ namespace PriviZo.Functions.WebBackup
             Application.DoEvents();
         }
 
-        private void ExportMainProgress(object sender, SyncProgressEventArgs args)
+        private void ImportMainProgress(object sender, SyncProgressEventArgs args)
         {
             pgbMain.Maximum = 100;
             pgbMain.Value = 100 * args.Step / (args.Total == 0 ? 1 : args.Total);
@@ -288,7 +288,7 @@ namespace PriviZo.Functions.WebBackup
             }
         }
 
-        private void ExportCompleted(object sender, SyncCompletedEventArgs args)
+        private void ImportCompleted(object sender, SyncCompletedEventArgs args)
         {
             try
             {
